@@ -1,0 +1,120 @@
+#region Using directives
+using System;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Analysis;
+using Autodesk.REX.Framework;
+
+using REX.Common;
+using REX.Common.Serialization;
+
+using Autodesk.Revit.Attributes;
+
+#endregion
+
+namespace REX.BelveTro
+{
+    /// <summary>
+    /// Serializes no fields of its own; both the deserializing constructor and GetObjectData are
+    /// empty.
+    /// </summary>
+    [Serializable]
+    class DataSerializable : REXExtensionDataSerializable
+    {
+        private Data DataRef = null;
+
+        #region Constructor region
+
+        public DataSerializable()
+            : base()
+		{
+		}
+
+		protected DataSerializable(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext ctx)
+            : base()
+		{
+		}
+
+		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext ctx)
+		{
+		}
+
+        #endregion
+
+
+        #region Custom methods
+
+        /// <summary>
+        /// SetDataReference method
+        /// </summary>
+        /// <param name="data">Data object</param>
+        public void SetDataReference(Data data)
+        {
+            DataRef = data;
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Data class
+    /// </summary>
+    public class Data : REXExtensionData
+    {
+        /// <summary>
+        /// The host application handle is kept out of serialization. V and B throw while it is
+        /// still null.
+        /// </summary>
+        [REXDisableSerialization()]
+        private Autodesk.Revit.ApplicationServices.Application ApplicationRef = null;
+
+        /// <value>Get Revit application version</value>
+        /// <seealso cref="T:REX.BelveTro.Data" />
+        public String V
+        {
+            get
+            {
+                return ApplicationRef.VersionNumber;
+            }
+        }
+
+        /// <value>Get Revit application version build</value>
+        /// <seealso cref="T:REX.BelveTro.Data" />
+        public String B
+        {
+            get
+            {
+                return ApplicationRef.VersionBuild;
+            }
+        }
+
+        /// <seealso cref="T:REX.BelveTro.Data" />
+        public MyPiece MyPiece
+        {
+            get
+            {
+                return MyPiecei;
+            }
+        }
+
+        /// <summary>
+        /// Kept out of serialization; MyPiece only reads MyPiecei back.
+        /// </summary>
+        [REXDisableSerialization()]
+        private MyPiece _MyPieceRef;
+
+        /// <seealso cref="T:REX.BelveTro.Data" />
+        public MyPiece MyPiecei
+        {
+            get
+            {
+                return _MyPieceRef;
+            }
+
+            set
+            {
+                _MyPieceRef = value;
+            }
+        }
+    }
+}

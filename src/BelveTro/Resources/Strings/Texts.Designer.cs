@@ -1,0 +1,88 @@
+namespace REX.BelveTro.Resources.Strings
+{
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0"), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Texts
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+        private static global::System.Globalization.CultureInfo resourceCulture;
+
+        internal Texts()
+        {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (object.ReferenceEquals(resourceMan, null))
+                {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("REX.BelveTro.Resources.Strings.Texts", typeof(Texts).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture
+        {
+            get
+            {
+                return resourceCulture;
+            }
+            set
+            {
+                resourceCulture = value;
+            }
+        }
+
+        internal static string LIST_Data
+        {
+            get
+            {
+                return ResourceManager.GetString("LIST_Data", resourceCulture);
+            }
+        }
+
+        internal static string LIST_Results
+        {
+            get
+            {
+                return ResourceManager.GetString("LIST_Results", resourceCulture);
+            }
+        }
+
+        internal static string MessageBox_CaptionQuestion
+        {
+            get
+            {
+                return ResourceManager.GetString("MessageBox_CaptionQuestion", resourceCulture);
+            }
+        }
+
+        internal static string MessageBox_ErrorQuestion
+        {
+            get
+            {
+                return ResourceManager.GetString("MessageBox_ErrorQuestion", resourceCulture);
+            }
+        }
+
+        internal static string REX_ModuleDescription
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_ModuleDescription", resourceCulture);
+            }
+        }
+
+        internal static string REX_VersionInfo
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_VersionInfo", resourceCulture);
+            }
+        }
+    }
+}
