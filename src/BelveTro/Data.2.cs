@@ -7,10 +7,13 @@ using REX.Common;
 namespace REX.BelveTro
 {
     // RS2014  REX_CS - Extension_Data_Class (Classe de dados do item na memória do Revit)
-    internal class Data : REXData
+    internal partial class Data : REXData
     {
         // RS2014  REX_CS - DataSerializable_File
         internal DataSerializable DataSerializableRef;
+
+        // Old-mode names of the switches below
+        private static class EnumDataMode { public const DataMode Chunk = DataMode.ModeFile, Neutral = DataMode.ModeObject, Protect = DataMode.ModeProject; }
 
         public Data(REXExtension Ext) : base(Ext)
         {

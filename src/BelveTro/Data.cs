@@ -59,7 +59,7 @@ namespace REX.BelveTro
     /// <summary>
     /// Data class
     /// </summary>
-    public class Data : REXExtensionData
+    internal partial class Data : REXData
     {
         /// <summary>
         /// The host application handle is kept out of serialization. V and B throw while it is
@@ -116,5 +116,9 @@ namespace REX.BelveTro
                 _MyPieceRef = value;
             }
         }
+    }
+
+    public class MyPiece
+    {
     }
 }

@@ -93,7 +93,7 @@ namespace REX.BelveTro
             Layout.ConstOptions = 14336L;
             Layout.ConstOptions |= 642L;
             Layout.AddLayout(new REXLayoutItem(REXLayoutItem.LayoutType.Layout, "Layout", "", "Layout",
-                                               0, null, null, REX.BelveTro.Properties.Resources.REX_logo));
+                                               0L, null, null, REX.BelveTro.Properties.Resources.REX_logo));
 
             // call platform specific method (IMPORTANT!!!)
             if (ExtensionRef != null)

@@ -86,6 +86,9 @@ namespace REX.Common
 
         bool CanCloseVal;
 
+        // The form's OK button runs the extension and closes it (see UserOkClick)
+        public bool ExecuteWhenOkClicked { get; set; }
+
         REXAccess AccessRef;
         REXExtensionSettings ExtensionSettingsRef;
 
@@ -735,6 +738,13 @@ namespace REX.Common
             return true;
         }
         
+        // OK button of the form: run, then close with OK (as REXCommand_Custom2)
+        public virtual void UserOkClick()
+        {
+            Run();
+            Close(DialogResult.OK, ExtensionContext.Control.ForceHideManager);
+        }
+
         public virtual void Close()
         {
             Close(DialogResult.OK, true);

@@ -53,6 +53,7 @@ namespace REX.Common
             ASD = 3,
             RSA = 4,
             Other = 6,
+            None = -1,
         }
 
 
@@ -100,6 +101,7 @@ namespace REX.Common
         {
             Standard = 0,
             RSA = 1,
+            Revit = 2,
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
-using REXExtensionData;
-using REXSystem;
+using static REX.Common.REXExtensionData;
+using static REX.Common.REXSystem;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -101,7 +101,7 @@ namespace REX.Common
 		static private Assembly AssemblyResolve(object sender, ResolveEventArgs args)
 		{
 			// The only time when ThisDedicatedVersion cannot be used here - Assembly wizard!!!
-			return REXAssemblies.Resolve(sender, args, REXConst.ENG_DedicatedVersionName, Assembly.GetExecutingAssembly());
+			return REXAssemblyResolve(sender, args, REXConst.ENG_DedicatedVersionName, Assembly.GetExecutingAssembly());
 		}
 
 	}

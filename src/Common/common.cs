@@ -26,8 +26,8 @@ namespace REX.Common
         void OnRun();
         bool OnCanClose();
         /// <summary>
-        /// Overload that takes the close kind, matching the REXCanCloseType values Close, OK and
-        /// Check.
+        /// Overload that takes the close kind, matching the REXCanCloseType values Close, OK,
+        /// Check and Hidden.
         /// </summary>
         bool OnCanClose(REXCanCloseType Type);
         void OnClose();
@@ -138,7 +138,8 @@ namespace REX.Common
     {
         Close,
         OK, // ícone ok
-        Check // ícone interrogação
+        Check, // ícone interrogação
+        Hidden // fechamento sem janela
     }
 
     public enum REXExtensionNameContext
@@ -324,6 +325,16 @@ namespace REX.Common
             x86,
             x64,
             Other
+        }
+
+        // Estado inicial (habilitado ou não) das ferramentas de entrada, controle e saída
+        public class InitState
+        {
+            public bool In, Control, Out;
+
+            public void SetIn(bool Value) { In = Value; }
+            public void SetControl(bool Value) { Control = Value; }
+            public void SetOut(bool Value) { Out = Value; }
         }
     }
 }

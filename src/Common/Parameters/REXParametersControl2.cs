@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using REX.Common.Parameters;
-using REXSystem;
-using REXExtensionData;
+using static REX.Common.REXSystem;
+using static REX.Common.REXExtensionData;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace REX.Common.Parameters

@@ -71,6 +71,12 @@ namespace REX.BelveTro.Main.Revit
 		}
 
         // Allowance to close
+        public bool OnCanClose()
+        {
+            return true;
+        }
+
+        // Allowance to close
         public bool OnCanClose(REX.Common.REXCanCloseType Type)
         {
 			return true;
@@ -122,6 +128,52 @@ namespace REX.BelveTro.Main.Revit
             // Never vetoes a run or a close.
             return true;
 		}
+
+        // Update dialogs
+        public void OnUpdateDialogs()
+        {
+        }
+
+        // Data loading
+        public bool OnDataLoad()
+        {
+            return true;
+        }
+
+        // Data loaded
+        public void OnDataLoaded(bool Result)
+        {
+        }
+
+        // Data saving
+        public bool OnDataSave()
+        {
+            return true;
+        }
+
+        // Data saved
+        public void OnDataSaved(bool Result)
+        {
+        }
+
+        // Clear
+        public bool OnClear(out bool Implemented)
+        {
+            Implemented = false;
+            return true;
+        }
+
+        // Load template
+        public bool OnLoadTemplate()
+        {
+            return true;
+        }
+
+        // Save template
+        public bool OnSaveTemplate()
+        {
+            return true;
+        }
 
     }
 #pragma warning restore 67

@@ -84,5 +84,53 @@ namespace REX.BelveTro.Resources.Strings
                 return ResourceManager.GetString("REX_VersionInfo", resourceCulture);
             }
         }
+
+        internal static string REX_ErrorMessageText
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_ErrorMessageText", resourceCulture);
+            }
+        }
+
+        internal static string REX_ErrorMessageTitle
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_ErrorMessageTitle", resourceCulture);
+            }
+        }
+
+        internal static string REX_Label1
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_Label1", resourceCulture);
+            }
+        }
+
+        internal static string REX_Label1_DescText
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_Label1_DescText", resourceCulture);
+            }
+        }
+
+        internal static string REX_PushButton1
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_PushButton1", resourceCulture);
+            }
+        }
+
+        internal static string REX_PushButton1_DescText
+        {
+            get
+            {
+                return ResourceManager.GetString("REX_PushButton1_DescText", resourceCulture);
+            }
+        }
     }
 }
