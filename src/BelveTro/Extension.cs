@@ -106,9 +106,7 @@ namespace REX.BelveTro
         {
             base.OnSetDialogs();
 
-            // Selects the layout by the name "L1", which differs from the "Layout" item added in
-            // OnCreateLayout.
-            Layout.SelectLayout("L1");
+            Layout.SelectLayout("Layout");
 
             // call platform specific method (IMPORTANT!!!)
             if (ExtensionRef != null)

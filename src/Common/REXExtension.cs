@@ -87,7 +87,7 @@ namespace REX.Common
         bool CanCloseVal;
 
         // The form's OK button runs the extension and closes it (see UserOkClick)
-        public bool ExecuteWhenOkClicked { get; set; }
+        public bool ExecuteWhenOkClicked { get; set; } = true;
 
         REXAccess AccessRef;
         REXExtensionSettings ExtensionSettingsRef;

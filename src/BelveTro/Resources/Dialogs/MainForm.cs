@@ -64,7 +64,7 @@ namespace REX.BelveTro.Resources.Dialogs
                 // per-control messages.
                 if (!bResult)
                 {
-                    System.Windows.Forms.MessageBox.Show(OREXExtension.OnGetText(Texts.REX_ErrorMessageText), OREXExtension.OnGetText(Texts.REX_ErrorMessageTitle),
+                    System.Windows.Forms.MessageBox.Show(OREXExtension.OnGetText("REX_ErrorMessageText"), OREXExtension.OnGetText("REX_ErrorMessageTitle"),
                         System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                 }
                 else
