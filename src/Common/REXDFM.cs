@@ -1332,9 +1332,6 @@ namespace REX.Common
                 }
                 if (myUnitObject.DataType != EControlType.ECT_UserDefined)
                 {
-                    // The flag is set but never cleared on this path, so TextChanged events stay
-                    // suppressed until the next SetData, SetRange or TextChanged call clears it.
-                    m_ObjectInit = true;
                     if (IsDisplayDef(fcd))
                     {
                         return myUnitObject.ValidateValue(ThisExtension.Units.CalculateFromBase(Value, fcd.power, fcd.displayUnitDef.UnitDefinition));
