@@ -50,6 +50,7 @@ namespace REX.Common.Engine.Controls
             Color forecolor;
             Font font;
 
+            e.DrawBackground();
             // A negative index draws the edit area, which shows the control's current Text.
             if (e.Index < 0)
             {
