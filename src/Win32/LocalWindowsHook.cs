@@ -19,13 +19,13 @@ namespace Win32
 		public delegate void HookEventHandler(object sender, HookEventArgs e);
 		public event HookEventHandler HookInvoked;
 
-		private delegate int HookProc(int code, IntPtr wParam, IntPtr lParam);
+		private delegate IntPtr HookProc(int code, IntPtr wParam, IntPtr lParam);
 
-		[DllImport("user32.dll")]
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		private static extern IntPtr SetWindowsHookEx(User32.HookType idHook, HookProc lpfn, IntPtr hMod, int dwThreadId);
 
 		[DllImport("user32.dll")]
-		private static extern int CallNextHookEx(IntPtr hhk, int nCode, IntPtr wParam, IntPtr lParam);
+		private static extern IntPtr CallNextHookEx(IntPtr hhk, int nCode, IntPtr wParam, IntPtr lParam);
 
 		[DllImport("user32.dll")]
 		private static extern bool UnhookWindowsHookEx(IntPtr hhk);
@@ -55,7 +55,7 @@ namespace Win32
 			}
 		}
 
-		private int CoreHookProc(int code, IntPtr wParam, IntPtr lParam)
+		private IntPtr CoreHookProc(int code, IntPtr wParam, IntPtr lParam)
 		{
 			if (HookInvoked != null)
 				HookInvoked(this, new HookEventArgs { HookCode = code, wParam = wParam, lParam = lParam });

@@ -54,7 +54,7 @@ namespace Win32
 		[DllImport("user32.dll")]
 		public static extern bool RedrawWindow(IntPtr hWnd, ref RECT lprcUpdate, IntPtr hrgnUpdate, uint flags);
 
-		[DllImport("user32.dll")]
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		public static extern int IsDialogMessage(IntPtr hDlg, IntPtr lpMsg);
 
 		[DllImport("user32.dll")]
