@@ -23,10 +23,10 @@ namespace REX.Common.Revit.Parameters
         #region Handler
 
         /// <summary>
-        /// Stays null until Setup runs, so every override and wrapper in this class needs Setup to
-        /// have been called first.
+        /// Set by Setup(REXExtension) or handed on by the storage that creates this object; every
+        /// override and wrapper in this class needs it.
         /// </summary>
-        protected REXExtension ThisExtension = null;
+        protected internal REXExtension ThisExtension = null;
 
         #endregion
 

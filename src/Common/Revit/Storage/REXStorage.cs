@@ -98,7 +98,7 @@ namespace REX.Common.Revit.Storage
 
 			if (generalStorage.ParametersExists(null))
             {
-                parameters = new Common.Revit.Parameters.REXParameters();
+                parameters = new Common.Revit.Parameters.REXParameters { ThisExtension = ThisExtension };
 
                 parameters.Setup(revitApp, getExtensionName, remove);
             }
