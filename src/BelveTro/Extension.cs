@@ -193,16 +193,15 @@ namespace REX.BelveTro
 
             if (result != DialogResult.No)
             {
+                // REVIT Parameters
+                Revit.Parameters.Setup(Revit.Application(), OnGetExtensionName, true);
+
                 Autodesk.REX.Framework.IREXProgress oREXProgress;
 				oREXProgress = System.SystemBase.Tools.Progress;
 				oREXProgress.Show(GetWindowForParent());
                 oREXProgress.Header = "Clean Project from REX Data ...";
                 oREXProgress.Text = "";
-                // Steps is 2, yet six Step calls follow.
-                oREXProgress.Steps = 2;
-
-                // REVIT Parameters
-                Revit.Parameters.Setup(Revit.Application(), OnGetExtensionName, true);
+                oREXProgress.Steps = 6;
 
                 oREXProgress.Step("RM Link");
                 // Each group name is paired with its own definition file in the Revit bin folder;
