@@ -106,13 +106,17 @@ namespace REX.Common
             base.OnFormClosed(e);
         }
 
+        // The extension sets DialogResult only after it closed the window (REXExtension.Close, by
+        // the OK button or a host command), so the outcome is recorded again then.
+        public new DialogResult DialogResult
+        {
+            get { return base.DialogResult; }
+            set { base.DialogResult = value; SetResult(); }
+        }
+
         private void ButtonOk_Click(object sender, EventArgs e)
         {
-            // The extension sets DialogResult only after it closed the window; the close itself
-            // may have recorded Cancel before that.
             UserOkButtonClick();
-            if (DialogResult == DialogResult.OK)
-                SetResult();
         }
 
         private void Help_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
