@@ -94,12 +94,6 @@ namespace REX.Common
                 DialogResult == DialogResult.OK ? Autodesk.REX.Framework.REXResultType.Ok : Autodesk.REX.Framework.REXResultType.Cancel;
         }
 
-        protected override void OnLoad(EventArgs e)
-        {
-            SetResult();
-            base.OnLoad(e);
-        }
-
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             SetResult();

@@ -329,13 +329,11 @@ namespace REX.Common
                             String s = ThisExtension.GetForm().Text;
 
                             // This strips an earlier " - [file]" suffix before adding the new one.
-                            // Substring(0, i - 1) also drops the character just before the " - ["
-                            // marker.
                             int i = s.IndexOf(" - [");
 
                             if (i > 0)
                             {
-                                s = s.Substring(0, i - 1);
+                                s = s.Substring(0, i);
                             }
 
                             s = s + " - [" + Path.GetFileName(FullPath) + "]";

@@ -126,12 +126,12 @@ namespace Autodesk.REX.Framework
 
     public static class REXController
     {
-        // The context's product data of that name, or null
+        // The context's product data of that name, else the engine's setting of that name, or null
         public static string GetProductData(ref REXContext context, string name)
         {
             string value;
             context.Product.Data.TryGetValue(name, out value);
-            return value;
+            return value ?? REXEnvironment.Current?.GetRegistryData(name) as string;
         }
     }
 }
