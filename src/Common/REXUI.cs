@@ -415,7 +415,7 @@ namespace REX.Common
 				if ( tsToolbox != null )
 				{
 					tsToolbox.Location = new Point( Position, 0 );
-					Position += ( tsToolbox.Width + 1 );
+					Position += ( tsToolbox.PreferredSize.Width + 1 );
 				}
 			}
 		}
