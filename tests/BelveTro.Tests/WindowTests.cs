@@ -35,13 +35,13 @@ namespace BelveTro.Tests
         public void AboutAndHelp_ReachTheEngine_AboutOnlyWithItsProductData()
         {
             TestHost host = new TestHost();
-            bool aboutHidden = false;
+            bool aboutHidden = false, aboutAndCalcHidden = false;
             host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
             {
-                aboutHidden = !Item(f, "ToolMenu", "ToolStripMenuItemAbout").Available && !Item(f, "ToolBar", "ToolStripButtonCalc").Available;
+                aboutAndCalcHidden = !Item(f, "ToolMenu", "ToolStripMenuItemAbout").Available && !Item(f, "ToolBar", "ToolStripButtonCalc").Available;
                 UiScript.Click(f, "Cancel");
             }));
-            Assert.True(aboutHidden);
+            Assert.True(aboutAndCalcHidden);
 
             new REXEnvironment("").SetRegistryData("REX_ProductSupportAbout", "1");
             string about = null, help = null;
