@@ -441,6 +441,7 @@ namespace REX.Common.Revit.Storage
                             {
                                 extensions.Extensions.Add(name, optUniqueId.ToString());
                             }
+                            optUniqueId = new Guid(extensions.Extensions[name]);
                         }
 
                         // Save data and data header.
