@@ -201,9 +201,8 @@ namespace REX.Common.Revit.Storage
         }
 
         /// <summary>
-        /// Extension ids are returned only when the element's common data is Ok, Copied or Other;
-        /// Missing yields "". The recognizeHost argument is not passed on, so host recognition
-        /// always applies here.
+        /// Extension ids are returned only when the common data of the element (or, with
+        /// recognizeHost, of its host) is Ok, Copied or Other; Missing yields "".
         /// </summary>
         public virtual string GetExtensionIdFromElement(Element element, ref Element hostElementRet, bool recognizeHost)
         {
@@ -213,13 +212,13 @@ namespace REX.Common.Revit.Storage
             if (Element == null)
                 return extString; ;
 
-            REXParameter.ParameterState st = State(Element);
+            REXParameter.ParameterState st = State((recognizeHost ? GetHostElement(Element) : null) ?? Element);
             if (st == REXParameter.ParameterState.Ok ||
                 st == REXParameter.ParameterState.Copied ||
                 st == REXParameter.ParameterState.Other)
             {
                 List<Element> lstElement = new List<Element>();
-                List<string> lstString = GetExtensionsIdFromElement(element, ref lstElement);
+                List<string> lstString = GetExtensionsIdFromElement(element, ref lstElement, recognizeHost);
 
                 if (lstString != null && lstString.Count > 0)
                 {
@@ -471,8 +470,7 @@ namespace REX.Common.Revit.Storage
         public virtual bool IsExtensionsData(Element element)
         {
             Element hostElement = null;
-            // This passes recognizeHost = false, but that overload ignores the flag, so host
-            // recognition still happens.
+            // recognizeHost = false: only the element's own data counts.
             string extensionId = this.GetExtensionIdFromElement(element, ref hostElement, false);
             return (!string.IsNullOrEmpty(extensionId) || (this.parameters != null && this.parameters.IsExtensionsData(element)));
         }
