@@ -44,16 +44,16 @@ namespace REX.Common.Revit.Parameters
         {
             if (this.preferencesRef != null && this.AppRef != null)
             {
-                // On Create the current regional settings are written into the project.
-                if (e.Type == REXManagerEventType.Create)
+                // On Create or a change the current regional settings are written into the project.
+                if (e.Type == REXManagerEventType.Create || e.Type == REXManagerEventType.PreferencesChanged)
                 {
                     Setup(this.AppRef, this.preferencesRef);
                     SaveToProject(REXSystem.DataOperationType.All);
                 }
 
-                // On Destroy the settings are read back only when stored data already exists for
-                // this application.
-                if (e.Type == REXManagerEventType.Destroy && Exists(this.AppRef))
+                // On Destroy or a load the settings are read back only when stored data already
+                // exists for this application.
+                if ((e.Type == REXManagerEventType.Destroy || e.Type == REXManagerEventType.PreferencesLoad) && Exists(this.AppRef))
                 {
                     Setup(this.AppRef, this.preferencesRef);
                     LoadFromProject(REXSystem.DataOperationType.All);
