@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.REX.Framework;
+using Autodesk.Revit.DB;
+using REX.Common;
+using REX.Common.Revit.Parameters;
+using REX.Common.Revit.Storage;
+using Xunit;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+using Type = REX.Common.REXParameter.ParameterType;
+
+namespace BelveTro.Tests
+{
+    /// <summary>
+    /// L9: the framework's own shared-parameter group, inside the open window of a started
+    /// extension. The parameter class is made and set up with the extension as REXStorage.Setup
+    /// makes it; the storage is the extension's Revit.Parameters.
+    /// </summary>
+    public class ParametersTests
+    {
+        private static readonly string[] Current = { "Parameters", "Id", "Group", "Position", "Extensions", "Buffer", "Buffer1", "Buffer2", "Buffer3", "Buffer4", "Buffer5", "Buffer6", "Buffer7", "Buffer8", "Buffer9", "Tag", "ViewId" };
+        private static readonly string[] Compatible = { "Id", "Extension", "Data", "Data1", "Data2", "Data3", "Data4", "Group", "Position", "Extensions", "Buffer", "Buffer1", "Buffer2", "Buffer3", "Buffer4", "Buffer5", "Buffer6", "Buffer7", "Buffer8", "Buffer9", "Tag", "ViewId" };
+
+        private readonly TestHost Host = new TestHost();
+        private readonly Element Wall;
+        private readonly Element Floor;
+        private readonly List<ExternalDefinition> Group;
+
+        public ParametersTests()
+        {
+            Wall = new FilteredElementCollector(Host.Doc).WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Walls)).First();
+            Floor = new FilteredElementCollector(Host.Doc).WherePasses(new ElementCategoryFilter(BuiltInCategory.OST_Floors)).First();
+            Write("2012", "Extensions.2012", Compatible);
+            Group = Write("2013", "Extensions.2013", Current);
+        }
+
+        /// <summary>
+        /// Writes the framework's definition file Configuration/Revit/REXParams.(version).txt, whose
+        /// "Extensions.Parameters" carries the fixed id the storage looks for; returns its definitions.
+        /// </summary>
+        private List<ExternalDefinition> Write(string version, string group, string[] names)
+        {
+            string path = Path.Combine(Host.Root, "Configuration", "Revit", "REXParams." + version + ".txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, new[] { "GROUP\t" + group }.Concat(names.Select(n => "PARAM\t" + (n == "Parameters" ? "F019B4D3-BD0D-4535-B95C-912F9482E708" : Guid.NewGuid().ToString()) + "\tExtensions." + n + "\t" + group)));
+            Host.App.SharedParametersFilename = path;
+            DefinitionFile file = Host.App.OpenSharedParameterFile();
+            Host.App.SharedParametersFilename = "";
+            return file.Groups.Cast<DefinitionGroup>().Single().Definitions.Cast<ExternalDefinition>().ToList();
+        }
+
+        /// <summary>Starts the extension and runs act inside its open window, then cancels the window.</summary>
+        private void InWindow(Action<REXExtension, REXStorage, REXParameters> act)
+        {
+            Host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
+            {
+                try
+                {
+                    REXExtension ext = ((REX.BelveTro.Resources.Dialogs.MainForm)f).REXExtension;
+                    act(ext, (REXStorage)ext.Revit.Parameters, new REXParameters());
+                }
+                finally
+                {
+                    UiScript.Click(f, "Cancel");
+                }
+            }));
+        }
+
+        private bool Bound(IEnumerable<ExternalDefinition> definitions)
+        {
+            return definitions.All(d => Host.Doc.ParameterBindings.Contains(d));
+        }
+
+        private bool Unbound(IEnumerable<ExternalDefinition> definitions)
+        {
+            return !definitions.Any(d => Host.Doc.ParameterBindings.Contains(d));
+        }
+
+        [Fact]
+        public void BindCheckUnbind_TheCurrentGroup()
+        {
+            Host.App.SharedParametersFilename = "user.txt";
+            InWindow((ext, s, p) =>
+            {
+                Application app = ext.Revit.Application();
+                Assert.False(p.Exists(app));
+                Assert.True(p.Setup(ext));
+                Assert.True(Bound(Group));
+                Assert.True(p.Exists(app));
+                Assert.Equal("2013.5", p.GetValue(Host.Doc.ProjectInformation, Type.Parameters));
+                Assert.Equal("user.txt", app.SharedParametersFilename);
+
+                Assert.True(p.Setup(app, ext.OnGetExtensionName, true));
+                Assert.True(Unbound(Group));
+                Assert.False(p.Exists(app));
+            });
+        }
+
+        [Fact]
+        public void Bind_RefusedWhenAFileOrTheGroupIsMissing()
+        {
+            InWindow((ext, s, p) =>
+            {
+                File.Delete(Path.Combine(Host.Root, "Configuration", "Revit", "REXParams.2012.txt"));
+                Assert.False(p.Setup(ext));
+                Assert.True(Unbound(Group));
+
+                Write("2012", "Extensions.2012", Compatible);
+                List<ExternalDefinition> other = Write("2013", "Extensions.2014", Current);
+                Assert.False(p.Setup(ext));
+                Assert.True(Unbound(other));
+            });
+        }
+
+        [Fact]
+        public void Storage_FallsBackToParameterData_AndMovesIt()
+        {
+            // A project that already carries the group: the storage set up at start uses it.
+            Host.Bind(Group);
+            InWindow((ext, s, p) =>
+            {
+                Assert.True(p.Setup(ext));
+                Assert.True(p.SaveToHost(Wall, REXSystem.DataOperationType.All));
+                Assert.Equal(REXParameter.ParameterState.Ok, s.State(Wall));
+                Assert.True(s.LoadFromHost(Wall));
+                Assert.True(s.SaveToHost(Wall));
+                Assert.False(p.LoadFromHost(Wall, REXSystem.DataOperationType.All));
+                Assert.True(s.LoadFromHost(Wall));
+
+                // Regional settings kept in the parameters, none in the extensible storage.
+                IREXPreferences2 preferences = (IREXPreferences2)ext.Context.Engine.Preferences;
+                string xml = "<RegionalSettings Selected=\"is-IS\" />";
+                preferences.RegionalSettings.Load(ref xml);
+                Assert.True(p.SaveRegionalSettings(preferences));
+                xml = "<RegionalSettings Selected=\"de-DE\" />";
+                preferences.RegionalSettings.Load(ref xml);
+                Assert.True(s.LoadRegionalSettings(preferences));
+                Assert.Equal("is-IS", preferences.RegionalSettings.Selected.Name);
+            });
+        }
+
+        [Fact]
+        public void GeneratedElements_SaveVerifyFreeClear()
+        {
+            Element extra = new Element(Host.Doc, BuiltInCategory.OST_Walls);
+            int wall = Wall.Id.IntegerValue, extraId = extra.Id.IntegerValue;
+            InWindow((ext, s, p) =>
+            {
+                p.Setup(ext);
+                Assert.True(p.SaveGeneratedElements(new List<int> { wall, Floor.Id.IntegerValue, extraId }));
+                Host.Doc.Delete(Floor);
+                Assert.True(p.VerifyGeneratedElements());
+                Assert.Equal(new[] { wall, extraId }, p.LoadGeneratedElements().Keys);
+
+                Assert.True(p.FreeGeneratedElements(new List<int> { wall }));
+                Assert.True(p.ClearGeneratedElements(true));
+                Assert.Null(Host.Doc.GetElement(extra.Id));
+                Assert.Same(Wall, Host.Doc.GetElement(Wall.Id));
+                Assert.Empty(p.LoadGeneratedElements());
+            });
+        }
+
+        [Fact]
+        public void DumpAndTest()
+        {
+            InWindow((ext, s, p) =>
+            {
+                p.Setup(ext);
+                p.SaveToHost(Wall, REXSystem.DataOperationType.All);
+                List<string> lines = new List<string>();
+                p.Dump(ref lines);
+                Assert.Equal(Current.Length, lines.Count);
+                Assert.Contains("Extensions.Id > " + Wall.Id.IntegerValue, lines);
+
+                Host.UiApp.ActiveUIDocument.Selection.Elements.Insert(Floor);
+                p.TestSaveLoad();
+                Assert.Equal(Floor.Id.IntegerValue, p.GetHostId(Floor));
+                Assert.True(p.LoadFromProject(REXSystem.DataOperationType.All));
+            });
+        }
+    }
+}
