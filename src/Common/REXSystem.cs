@@ -163,10 +163,9 @@ namespace REX.Common
         {
             // Find the location where to save data files for the current user
             REXEnvironment AppEnv = new REXEnvironment(REXConst.ENG_DedicatedVersionName);
-            // Only files with two extensions ending in .rxd match, such as the numbered
-            // "<name>.<n>.rxd" files written by SaveToTempFile. The plain "<name>.rxd" standard
-            // file is kept.
-            string[] Files = System.IO.Directory.GetFiles(AppEnv.GetUserLocation(), "*.*.rxd");
+            // Only this extension's numbered "<name>.<n>.rxd" files written by SaveToTempFile
+            // match. The plain "<name>.rxd" standard file is kept.
+            string[] Files = System.IO.Directory.GetFiles(AppEnv.GetUserLocation(), ThisExtension.OnGetExtensionName(REXExtensionNameContext.FileName) + ".*.rxd");
             if (Files != null)
             {
                 foreach (string file in Files)
