@@ -251,7 +251,9 @@ namespace Autodesk.REX.Framework
                 HeaderLabel = new ToolStripLabel();
                 Bar = new ToolStripProgressBar { Size = new Size(360, 18) };
                 TextLabel = new ToolStripLabel();
-                ToolStrip strip = new ToolStrip(HeaderLabel, Bar, TextLabel) { Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden, LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow };
+                // Items given to the ToolStrip constructor are not painted under Mono; added ones are
+                ToolStrip strip = new ToolStrip { Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden, LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow };
+                strip.Items.AddRange(new ToolStripItem[] { HeaderLabel, Bar, TextLabel });
                 Window = new Form { Text = "Progress", ClientSize = new Size(380, 80), FormBorderStyle = FormBorderStyle.FixedDialog, ControlBox = false, ShowInTaskbar = false, StartPosition = FormStartPosition.CenterScreen };
                 Window.Controls.Add(strip);
                 Control parent = owner == null ? null : Control.FromHandle(owner.Handle);
