@@ -69,7 +69,6 @@ namespace BelveTro.Tests
             {
                 string temp0 = system.SaveToTempFile(), temp1 = system.SaveToTempFile();
                 Assert.True(system.SaveToFile(false));
-                string file = Path.Combine(new REXEnvironment("2013").GetUserLocation(), "REX.BelveTro.rxd");
                 Assert.EndsWith("REX.BelveTro.0.rxd", temp0);
                 Assert.EndsWith("REX.BelveTro.1.rxd", temp1);
                 DataSerializable loaded = extension.Data.DataSerializableRef;
@@ -78,6 +77,7 @@ namespace BelveTro.Tests
                 Assert.Equal(REXInterfaceType.Revit, extension.Data.ProductType);
                 system.RemoveTempFiles();
                 Assert.False(File.Exists(temp0) || File.Exists(temp1));
+                // The standard file is kept
                 Assert.True(system.LoadFromFile(false));
 
                 string[] strings = null;
@@ -94,7 +94,7 @@ namespace BelveTro.Tests
                 Assert.False(system.DataStackPop(REXSystem.DataOperationType.All, REXExtensionData.DataMode.ModeObject));
 
                 // The header: another extension's name, a newer data version, a newer format
-                byte[] saved = File.ReadAllBytes(file);
+                byte[] saved = File.ReadAllBytes(Path.Combine(new REXEnvironment("2013").GetUserLocation(), "REX.BelveTro.rxd"));
                 string changed = Path.Combine(host.Root, "changed.rxd");
                 foreach (KeyValuePair<Action<byte[]>, REXExtensionData.OperationStatus> change in new Dictionary<Action<byte[]>, REXExtensionData.OperationStatus>
                 {
