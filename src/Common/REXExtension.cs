@@ -820,8 +820,9 @@ namespace REX.Common
             {
                 if (GetForm() != null && GetForm().Visible == true)
                     return GetForm();
+                // A zero handle gives no owner: under Mono a message box takes only a control as its owner
                 else
-                    return REXLibrary.GetMainWindowForParent(ThisContext);
+                    return REXLibrary.GetMainWindowForParent(ThisContext) is IWin32Window Parent && Parent.Handle != IntPtr.Zero ? Parent : null;
             }
         }
 

@@ -162,9 +162,9 @@ namespace REX.Common
                 }
             }
 
-            // An invalid handle gives no owner (null) rather than a dead window.
+            // An invalid handle becomes zero, so HWnd wraps no owner rather than a dead window.
             if ((handle == IntPtr.Zero) || (!Win32.User32.IsWindow(handle)))
-                return null;
+                handle = IntPtr.Zero;
 
             return new HWnd(handle);
         }
