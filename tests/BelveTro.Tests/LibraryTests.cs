@@ -28,8 +28,8 @@ namespace BelveTro.Tests
             string file = Path.Combine(host.Root, "log.txt");
             List<string> dialogs = new List<string>();
             UiScript script = new UiScript()
-                .On(UiScript.IsMessageBox, f => { dialogs.Add(MessageText(f)); UiScript.Click(f, "OK"); })
-                .On(UiScript.IsMessageBox, f => { dialogs.Add(MessageText(f)); UiScript.Click(f, "OK"); });
+                .On(UiScript.IsMessageBox, f => { dialogs.Add(UiScript.MessageText(f)); UiScript.Click(f, "OK"); })
+                .On(UiScript.IsMessageBox, f => { dialogs.Add(UiScript.MessageText(f)); UiScript.Click(f, "OK"); });
             try
             {
                 using (script.Start())
@@ -246,7 +246,7 @@ namespace BelveTro.Tests
         {
             WriteSettings(host, settings == null ? "" : "<context name='RevitAPI' " + settings + "/>");
             string text = null;
-            UiScript script = new UiScript().On(UiScript.IsMessageBox, f => { text = MessageText(f); UiScript.Click(f, "OK"); });
+            UiScript script = new UiScript().On(UiScript.IsMessageBox, f => { text = UiScript.MessageText(f); UiScript.Click(f, "OK"); });
             REXContext context;
             using (script.Start())
                 Assert.False(Create(host, app, out context, new Version(2013, 0, 0, 0)));
@@ -258,11 +258,6 @@ namespace BelveTro.Tests
         {
             string folder = Directory.CreateDirectory(Path.Combine(host.Root, "Configuration", "Default", "REX.BelveTro")).FullName;
             File.WriteAllText(Path.Combine(folder, "settings.xml"), "<ROXML><settings><control>" + control + "</control></settings></ROXML>");
-        }
-
-        private static string MessageText(Form box)
-        {
-            return (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
         }
 
         private static int Find(byte[] bytes, string text)

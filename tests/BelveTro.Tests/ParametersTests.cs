@@ -51,21 +51,9 @@ namespace BelveTro.Tests
             return file.Groups.Cast<DefinitionGroup>().Single().Definitions.Cast<ExternalDefinition>().ToList();
         }
 
-        /// <summary>Starts the extension and runs act inside its open window, then cancels the window.</summary>
         private void InWindow(Action<REXExtension, REXStorage, REXParameters> act)
         {
-            Host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
-            {
-                try
-                {
-                    REXExtension ext = ((REX.BelveTro.Resources.Dialogs.MainForm)f).REXExtension;
-                    act(ext, (REXStorage)ext.Revit.Parameters, new REXParameters());
-                }
-                finally
-                {
-                    UiScript.Click(f, "Cancel");
-                }
-            }));
+            Host.InWindow((ext, f) => act(ext, (REXStorage)ext.Revit.Parameters, new REXParameters()));
         }
 
         private bool Bound(IEnumerable<ExternalDefinition> definitions)

@@ -32,21 +32,9 @@ namespace BelveTro.Tests
             return new FilteredElementCollector(host.Doc).WherePasses(new ElementCategoryFilter(category)).First();
         }
 
-        /// <summary>Starts the extension, runs act inside its open window, then cancels the window.</summary>
         private void InWindow(Action<REXExtension, REXStorage> act)
         {
-            Host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
-            {
-                try
-                {
-                    REXExtension ext = ((REX.BelveTro.Resources.Dialogs.MainForm)f).REXExtension;
-                    act(ext, (REXStorage)ext.Revit.Parameters);
-                }
-                finally
-                {
-                    UiScript.Click(f, "Cancel");
-                }
-            }));
+            Host.InWindow((ext, f) => act(ext, (REXStorage)ext.Revit.Parameters));
         }
 
         private static IREXRegionalSettings Regional(REXExtension ext)

@@ -67,6 +67,22 @@ namespace BelveTro.Tests
                 Doc.ParameterBindings.Insert(definition, App.Create.NewInstanceBinding(categories));
         }
 
+        /// <summary>Starts the extension, runs the action inside its open window, then cancels the window.</summary>
+        public void InWindow(Action<REX.Common.REXExtension, Form> act)
+        {
+            Execute(new UiScript().On(UiScript.IsMainForm, f =>
+            {
+                try
+                {
+                    act(((REX.Common.REXExtensionForm)f).REXExtension, f);
+                }
+                finally
+                {
+                    UiScript.Click(f, "Cancel");
+                }
+            }));
+        }
+
         /// <summary>Runs the extension's command as the host does, with the script acting on its windows.</summary>
         public Result Execute(UiScript script)
         {
@@ -99,6 +115,12 @@ namespace BelveTro.Tests
         public static bool IsMainForm(Form form)
         {
             return form is REX.BelveTro.Resources.Dialogs.MainForm && form.Visible;
+        }
+
+        /// <summary>The message of a message box (Mono keeps it in a field).</summary>
+        public static string MessageText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
         }
 
         /// <summary>Clicks the button (anywhere in the form) whose text is the given one.</summary>

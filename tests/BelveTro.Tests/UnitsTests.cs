@@ -13,16 +13,6 @@ namespace BelveTro.Tests
 {
     public class UnitsTests
     {
-        // Runs the action inside the extension's open window, then cancels the window.
-        private static void InWindow(TestHost host, Action<REXExtension, Form> act)
-        {
-            host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
-            {
-                act(((REXExtensionForm)f).REXExtension, f);
-                UiScript.Click(f, "Cancel");
-            }));
-        }
-
         private static UnitTextBox Box(Form form, string name, object tag = null)
         {
             UnitTextBox box = new UnitTextBox { Name = name, Tag = tag };
@@ -34,7 +24,7 @@ namespace BelveTro.Tests
         public void PreferencesChange_RereadsTheProjectUnits_KeepingValuesAndRanges()
         {
             TestHost host = new TestHost();
-            InWindow(host, (ext, f) =>
+            host.InWindow((ext, f) =>
             {
                 UnitTextBox length = Box(f, "Length");
                 ext.DFM.AddUnitObject(length, EUnitType.Length, 1);
@@ -56,7 +46,7 @@ namespace BelveTro.Tests
         [Fact]
         public void Dfm_RegistersUnitControls_AndConvertsBetweenUnits()
         {
-            InWindow(new TestHost(), (ext, f) =>
+            new TestHost().InWindow((ext, f) =>
             {
                 UnitTextBox length = new UnitTextBox { Name = "Length", Tag = "UC_Length" };
                 UnitTextBox area = new UnitTextBox { Name = "Area", Tag = "UC_Length 2" };
@@ -89,7 +79,7 @@ namespace BelveTro.Tests
         [Fact]
         public void Dfm_ChecksRangesAndUserValidation_InBaseUnits_AndReportsEachChange()
         {
-            InWindow(new TestHost(), (ext, f) =>
+            new TestHost().InWindow((ext, f) =>
             {
                 UnitTextBox force = Box(f, "Force");
                 REXDFM dfm = ext.DFM;
@@ -184,7 +174,7 @@ namespace BelveTro.Tests
                 UiScript.Click(f, "OK");
             }));
 
-            InWindow(host, (ext, f) => Assert.Equal("fr-FR", ext.System.RegionalSettings.Regional.Name));
+            host.InWindow((ext, f) => Assert.Equal("fr-FR", ext.System.RegionalSettings.Regional.Name));
         }
     }
 }

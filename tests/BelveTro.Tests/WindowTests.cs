@@ -23,7 +23,7 @@ namespace BelveTro.Tests
 
             Result result = host.Execute(new UiScript()
                 .On(UiScript.IsMainForm, f => { Ext(f).GetControl().Controls.Add(new TextBox()); UiScript.Click(f, "OK"); })
-                .On(UiScript.IsMessageBox, f => { title = f.Text; text = BoxText(f); UiScript.Click(f, "OK"); })
+                .On(UiScript.IsMessageBox, f => { title = f.Text; text = UiScript.MessageText(f); UiScript.Click(f, "OK"); })
                 .On(UiScript.IsMainForm, f => UiScript.Click(f, "Cancel")));
 
             Assert.Equal(Texts.REX_ErrorMessageTitle, title);
@@ -51,9 +51,9 @@ namespace BelveTro.Tests
                     aboutHidden = !Item(f, "ToolMenu", "ToolStripMenuItemAbout").Available;
                     Item(f, "ToolMenu", "ToolStripMenuItemAbout").PerformClick();
                 })
-                .On(UiScript.IsMessageBox, f => { about = f.Text + ": " + BoxText(f); UiScript.Click(f, "OK"); })
+                .On(UiScript.IsMessageBox, f => { about = f.Text + ": " + UiScript.MessageText(f); UiScript.Click(f, "OK"); })
                 .On(Ready, f => Item(f, "ToolBar", "ToolStripButtonHelp").PerformClick())
-                .On(UiScript.IsMessageBox, f => { help = BoxText(f); UiScript.Click(f, "OK"); })
+                .On(UiScript.IsMessageBox, f => { help = UiScript.MessageText(f); UiScript.Click(f, "OK"); })
                 .On(Ready, f => UiScript.Click(f, "Cancel")));
 
             Assert.False(aboutHidden);
@@ -226,12 +226,6 @@ namespace BelveTro.Tests
         {
             UiScript.All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
             UiScript.Click(dialog, button);
-        }
-
-        // The message of a message box (Mono keeps it in a field)
-        private static string BoxText(Form box)
-        {
-            return (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
         }
     }
 }
