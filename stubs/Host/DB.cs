@@ -160,14 +160,24 @@ namespace Autodesk.Revit.DB
         public CategoryCollection Categories { get; } = new CategoryCollection();
     }
 
-    public class CategoryCollection : IEnumerable
+    // The host's collections: filled by the stand-in, enumerated by the code
+    public class HostCollection<T> : IEnumerable
     {
-        internal List<Category> List = new List<Category>();
+        internal List<T> List = new List<T>();
+
+        public int Size
+        {
+            get { return List.Count; }
+        }
 
         public IEnumerator GetEnumerator()
         {
             return List.GetEnumerator();
         }
+    }
+
+    public class CategoryCollection : HostCollection<Category>
+    {
     }
 
     public class Category
@@ -183,10 +193,8 @@ namespace Autodesk.Revit.DB
         public bool AllowsBoundParameters { get; }
     }
 
-    public class CategorySet : IEnumerable
+    public class CategorySet : HostCollection<Category>
     {
-        internal List<Category> List = new List<Category>();
-
         internal CategorySet()
         {
         }
@@ -202,31 +210,14 @@ namespace Autodesk.Revit.DB
         {
             List.Clear();
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return List.GetEnumerator();
-        }
     }
 
-    public class ElementSet : IEnumerable
+    public class ElementSet : HostCollection<Element>
     {
-        private readonly List<Element> list = new List<Element>();
-
-        public int Size
-        {
-            get { return list.Count; }
-        }
-
         public void Insert(Element element)
         {
-            if (!list.Contains(element))
-                list.Add(element);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return list.GetEnumerator();
+            if (!List.Contains(element))
+                List.Add(element);
         }
     }
 

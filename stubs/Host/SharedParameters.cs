@@ -41,14 +41,8 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class DefinitionGroupCollection : IEnumerable
+    public class DefinitionGroupCollection : HostCollection<DefinitionGroup>
     {
-        internal List<DefinitionGroup> List = new List<DefinitionGroup>();
-
-        public IEnumerator GetEnumerator()
-        {
-            return List.GetEnumerator();
-        }
     }
 
     public class DefinitionGroup
@@ -62,19 +56,8 @@ namespace Autodesk.Revit.DB
         public DefinitionCollection Definitions { get; } = new DefinitionCollection();
     }
 
-    public class DefinitionCollection : IEnumerable
+    public class DefinitionCollection : HostCollection<ExternalDefinition>
     {
-        internal List<ExternalDefinition> List = new List<ExternalDefinition>();
-
-        public int Size
-        {
-            get { return List.Count; }
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return List.GetEnumerator();
-        }
     }
 
     public class ExternalDefinition
