@@ -1749,7 +1749,8 @@ namespace REX.Common
         }
 
         /// <summary>
-        /// Re-applies the format from the stored unit name and power under the new unit settings.
+        /// Re-applies the display definition, or else the format from the stored unit name and power,
+        /// under the new unit settings.
         /// It then restores the ranges and the value captured by BeforeParamsChange. It always
         /// returns false.
         /// </summary>
@@ -1764,10 +1765,12 @@ namespace REX.Common
                 bool bMaxRange = fcd.UnitObject.RangeMaxCheck;
                 bool bMinRange = fcd.UnitObject.RangeMinCheck;
 
-                // The format is rebuilt from nameUnit and power, not from fcd.displayUnitDef. A
-                // control registered with a display definition therefore gets the category format
-                // back after a unit change.
-                SetUnitObject(uni, fcd.nameUnit, fcd.power);
+                // A control registered with a display definition keeps that format, as in
+                // AddUnitObject; the others take the category format of the new units.
+                if (IsDisplayDef(fcd))
+                    SetUnitObject(uni, fcd.displayUnitDef);
+                else
+                    SetUnitObject(uni, fcd.nameUnit, fcd.power);
                 SetBaseMaxValue(fcd, bMaxRange, fcd.max);
                 SetBaseMinValue(fcd, bMinRange, fcd.min);
                 // fcd.val and fcd.val_list are only meaningful after BeforeParamsChange. Without

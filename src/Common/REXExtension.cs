@@ -818,9 +818,9 @@ namespace REX.Common
             }
             else
             {
+                // A zero handle gives no owner: under Mono a message box takes only a control as its owner
                 if (GetForm() != null && GetForm().Visible == true)
                     return GetForm();
-                // A zero handle gives no owner: under Mono a message box takes only a control as its owner
                 else
                     return REXLibrary.GetMainWindowForParent(ThisContext) is IWin32Window Parent && Parent.Handle != IntPtr.Zero ? Parent : null;
             }

@@ -30,13 +30,18 @@ namespace BelveTro.Tests
                 ext.DFM.AddUnitObject(length, EUnitType.Length, 1);
                 ext.DFM.SetDataBase(length, 2.5);
                 ext.DFM.SetBaseMaxValue(length, true, 3);
+                UnitTextBox display = Box(f, "Display");
+                ext.DFM.AddDisplayUnitObject(display, EUnitType.Length, 1, new REXDFM.DisplayDefinition { UnitDefinition = "mm", UnitSymbol = "mm", DisplayType = REXUnitsDisplayTypes.REX_DisplayNormal });
+                ext.DFM.SetDataBase(display, 2.5);
                 Assert.Equal("2.50 m", length.Text);
+                Assert.Equal("2500 mm", display.Text);
 
                 host.Doc.DisplayUnitSystem = DisplayUnit.IMPERIAL;
                 REXEvent ev = new REXEvent { Event = REXEventType.REXEvent_Preferences };
                 ext.ThisApplication.Event(ref ev);
 
                 Assert.Equal("8.203125 ft", length.Text);
+                Assert.Equal("2500 mm", display.Text);
                 Assert.Equal(3 / 0.3048, length.RangeMax, 6);
                 Assert.True(length.RangeMaxCheck);
                 Assert.Equal(2.5, ext.DFM.GetDataBase(length), 2);

@@ -35,8 +35,10 @@ namespace BelveTro.Tests
             using (Form form = new Form())
             {
                 FormHook hook = new FormHook(form);
-                form.Shown += (s, e) => { hook.Update(); form.Close(); };
+                bool updated = false;
+                form.Shown += (s, e) => { hook.Update(); updated = true; form.Close(); };
                 form.ShowDialog();
+                Assert.True(updated);
             }
         }
 
