@@ -175,6 +175,7 @@ namespace REX.Common
 	                }
 					
 	                IntPtr hIcon = Icon.GetHicon();
+	                Icon.Dispose();
 	                return System.Drawing.Icon.FromHandle(hIcon);
 				}
 			}
@@ -318,7 +319,7 @@ namespace REX.Common
             if (File.Exists(path))
             {
                 FileVersionInfo VersionInfo = FileVersionInfo.GetVersionInfo(path);
-                v = new Version(VersionInfo.ProductVersion);
+                Version.TryParse(VersionInfo.ProductVersion, out v);
             }
 
             return v;

@@ -169,6 +169,7 @@ namespace REX.Common
                     // false.
                     Process proc = Process.Start(sPath, "/regserver");
                     proc.WaitForExit();
+                    proc.Close();
 
                     if (!AREXAppRef.CreateClassId("{0E60089F-323C-4141-A6B4-FF62C35C6806}"))
                     {

@@ -12,8 +12,7 @@ namespace REX.Common
         public static string GetCurrentASDPath(string VersionName)
         {
             // Takes the first subkey whose name contains VersionName as a substring.
-            RegistryKey reg_prop = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Autodesk\\Structural\\ASD\\RBCT");
-
+            using (RegistryKey reg_prop = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Autodesk\\Structural\\ASD\\RBCT"))
             if (reg_prop != null)
             {
                 string[] subkey_list = reg_prop.GetSubKeyNames();
@@ -24,8 +23,7 @@ namespace REX.Common
                     {
                         if (subkey_name.IndexOf(VersionName) >= 0)
                         {
-                            RegistryKey subKey_defaultuser = reg_prop.OpenSubKey(subkey_name + "\\Directories");
-
+                            using (RegistryKey subKey_defaultuser = reg_prop.OpenSubKey(subkey_name + "\\Directories"))
                             if (subKey_defaultuser != null)
                             {
                                 try
@@ -80,8 +78,7 @@ namespace REX.Common
             if (reg_prop != null)
             {
                 // A single entry is used verbatim as the registry key name.
-                RegistryKey reg = reg_prop.OpenSubKey("SOFTWARE\\Autodesk\\Structural\\RSA\\" + Version + "\\RobotDirectories");
-
+                using (RegistryKey reg = reg_prop.OpenSubKey("SOFTWARE\\Autodesk\\Structural\\RSA\\" + Version + "\\RobotDirectories"))
                 if (reg != null)
                 {
                     string sPath = (string)reg.GetValue("BinPath");
@@ -148,8 +145,7 @@ namespace REX.Common
 
                 string sKeyFileName = "";
 
-                RegistryKey reg_docs = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Autodesk\\AutoCAD\\" + Version);
-
+                using (RegistryKey reg_docs = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Autodesk\\AutoCAD\\" + Version))
                 if (reg_docs != null)
                 {
                     string[] subkey_list = reg_docs.GetSubKeyNames();
@@ -176,8 +172,7 @@ namespace REX.Common
 
                 if (!String.IsNullOrEmpty(sKeyFileName))
                 {
-                    RegistryKey reg_prod = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Autodesk\\AutoCAD\\" + Version + "\\" + sKeyFileName);
-
+                    using (RegistryKey reg_prod = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Autodesk\\AutoCAD\\" + Version + "\\" + sKeyFileName))
                     if (reg_prod != null)
                     {
                         string sPath = (string)reg_prod.GetValue("AcadLocation");

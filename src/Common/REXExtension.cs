@@ -43,6 +43,7 @@ namespace REX.Common
             }
             catch
             {
+                DocumentClassRef = null;
                 return null;
             }
         }
@@ -843,8 +844,7 @@ namespace REX.Common
         }
         public DialogResult ShowMessageBox(IWin32Window owner, string text)
         {
-            // The owner passed in is ignored, and the top window is used instead.
-            return ShowMessageBox(GetTopWindowForParent(), text, MessageBoxButtons.OK);
+            return ShowMessageBox(owner, text, MessageBoxButtons.OK);
         }
 
         public DialogResult ShowMessageBox(string text, MessageBoxButtons buttons)

@@ -263,19 +263,19 @@ namespace REX.Common
             header.DateTimeSave = DateTime.Now.ToUniversalTime().ToOADate();
             if (!this.DataSerialized)
             {
-                this.DateTimeCreation = DateTime.Now.ToUniversalTime();
+                this.DateTimeCreation = DateTime.Now;
                 this.DataSerialized = true;
             }
 
             header.EnableDynamicUpdate = EnableDynamicUpdate;
             header.DataSerialized = DataSerialized;
-            header.DateTimeCreation = DateTimeCreation.ToOADate();
+            header.DateTimeCreation = DateTimeCreation.ToUniversalTime().ToOADate();
             header.InternalVersion = (int)InternalVersionCurrent;
-            header.InterfaceType = (int)this.ProductType;
+            header.InterfaceType = (int)this.ThisContext.Product.Type;
             header.Name = S(this.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
             header.Guid = S(this.ThisApplication.GetUniqueId().ToString());
-            header.RunContext = S(this.RunContext);
-            header.StandardRunContext = (int)StandardRunContext;
+            header.RunContext = S(this.ThisExtension.ExtensionContext.Control.RunContext);
+            header.StandardRunContext = (int)this.ThisExtension.ExtensionContext.Control.StandardRunContext;
             header.IsRegionalSettings = this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport;
             if (this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport)
             {
@@ -293,7 +293,7 @@ namespace REX.Common
             InternalVersionLoaded = header.InternalVersion;
             DataSerialized = header.DataSerialized;
             EnableDynamicUpdate = header.EnableDynamicUpdate;
-            DateTimeCreation = DateTime.FromOADate(header.DateTimeCreation);
+            DateTimeCreation = DateTime.FromOADate(header.DateTimeCreation).ToLocalTime();
 
             LoadedProductType = (Autodesk.REX.Framework.REXInterfaceType)header.InterfaceType;
             header.Name = this.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization);

@@ -267,10 +267,11 @@ namespace REX.Common
                 // The source is registered only when neither the log nor the source exists.
                 // Creating a source needs administrative rights; if it fails, the catch returns
                 // false.
-                if (!EventLog.Exists(LOG_NAME) && !EventLog.Exists(srcName))
+                if (!EventLog.Exists(LOG_NAME) && !EventLog.SourceExists(srcName))
                 {
                     EventSourceCreationData logCreationData = new EventSourceCreationData(srcName, LOG_NAME);
                     EventLog.CreateEventSource(logCreationData);
+                    logrex.Log = LOG_NAME;
                     logrex.ModifyOverflowPolicy(OverflowAction.OverwriteOlder, 1);
                 }
                 logrex.Source = LOG_REX;
@@ -297,6 +298,7 @@ namespace REX.Common
                 }
                 // The category is cast to short; CRITICAL becomes category 1.
                 logrex.WriteEntry(srcName + " - " + message, type, 0000, (short)thiscat);
+                logrex.Close();
 
                 bool monitor = false;
                 // The MonitorAllExceptions registry value is created with 0 when it is missing.

@@ -354,8 +354,8 @@ namespace REX.Common
                     revitversion = Versions.v2009_A2;
                 }
 
-                // An exact string match counts as Equal without any parsing.
-                if (revitversion == Version)
+                // An exact match with the running build string counts as Equal without any parsing.
+                if (app.VersionBuild == Version)
                 {
                     return CompareVersionsResult.Equal;
                 }

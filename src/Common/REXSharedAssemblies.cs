@@ -59,7 +59,8 @@ namespace REX.Common
 				Paths.Add(Path.GetDirectoryName(ExecutingAssembly.Location));
 				Paths.AddRange(AdditionalDllPaths);
 				// Shared paths.
-				Paths.AddRange(Directory.GetDirectories(Environment.GetModulePath(REXEnvironment.PathType.REXHTML, "Shared")));
+				if (Directory.Exists(Environment.GetModulePath(REXEnvironment.PathType.REXHTML, "Shared")))
+					Paths.AddRange(Directory.GetDirectories(Environment.GetModulePath(REXEnvironment.PathType.REXHTML, "Shared")));
 				Paths.Add(Environment.GetPath(REXEnvironment.PathType.REXHTML));
 
 				foreach (string StrSearchPath in Paths)
@@ -77,10 +78,12 @@ namespace REX.Common
 								var assembly = Assembly.LoadFrom(StrFilePath);
 								return assembly;
 							}
-							catch
+							catch (Exception e)
 							{
 								// When a found file fails to load, .exe is not tried in that
 								// folder. The search moves on to the next folder.
+								REXLogger.Set("Engine");
+								REXLogger.Log(REXLogger.Level.ERROR, "Referenced assembly load failed!:" + StrFilePath, e);
 								break;
 							}
 						}

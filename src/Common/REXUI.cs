@@ -830,7 +830,7 @@ namespace REX.Common
 					PictureBox LinkImage = this.GetLogo();
 					if (LinkImage != null)
 					{
-						LinkImage.Location = new System.Drawing.Point( LinkImage.Location.Y, 10 );
+						LinkImage.Location = new System.Drawing.Point( LinkImage.Location.X, 10 );
 					}
 				}
 				if ((Options & (int)SetupOptions.AutoSizeForm) != 0)

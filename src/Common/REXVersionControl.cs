@@ -176,11 +176,9 @@ namespace REX.Common
         {
             get
             {
-                // The null/empty test is on Platform, yet Connection is what gets returned, so a
-                // set Platform with an unset Connection can return null.
                 REXConfigurationProduct config = GetConfigurationProduct(REXInterfaceType.ACAD);
 
-                if (config == null || String.IsNullOrEmpty(config.Platform) == true) return "RCad2";
+                if (config == null || String.IsNullOrEmpty(config.Connection) == true) return "RCad2";
 
                 return config.Connection;
             }
@@ -196,7 +194,7 @@ namespace REX.Common
 
                 // The default joins the product name with the dedicated version name, e.g.
                 // "Civil3D2013" when that version is "2013".
-                if (config == null || String.IsNullOrEmpty(config.Platform) == true) return "Civil3D" + ENG_DedicatedVersionName;
+                if (config == null || String.IsNullOrEmpty(config.Connection) == true) return "Civil3D" + ENG_DedicatedVersionName;
 
                 return config.Connection;
             }
