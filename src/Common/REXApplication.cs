@@ -409,7 +409,7 @@ namespace REX.Common
 						REXLogger.Log(REXLogger.Level.CRITICAL, "Method GetForm() is not implemented. \nAssembly name: " + GetType().Assembly.GetName().Name);
 
                     Icon FormIcon = ThisExtension.GetIcon();
-                    if (FormIcon != null && ThisExtension.GetForm() is object)
+                    if (FormIcon != null && ThisExtension.GetForm() != null)
                         ThisExtension.GetForm().Icon = FormIcon;
 
                     // If mode is set to CreateAndReturnControl (Embedded UI Mode).
