@@ -24,6 +24,9 @@ namespace REX.BelveTro
             // Created here so a save right after construction has an object to serialize; a load
             // later replaces it.
             DataSerializableRef = new DataSerializable();
+
+            // The host application of the extension that owns the data, for V and B.
+            ApplicationRef = Ext.Revit.Application();
         }
 
         // Método estendido

@@ -62,8 +62,8 @@ namespace REX.BelveTro
     internal partial class Data : REXData
     {
         /// <summary>
-        /// The host application handle is kept out of serialization. V and B throw while it is
-        /// still null.
+        /// The host application handle, taken from the extension when the data is created, is
+        /// kept out of serialization. V and B throw when the extension has no host application.
         /// </summary>
         [REXDisableSerialization()]
         private Autodesk.Revit.ApplicationServices.Application ApplicationRef = null;

@@ -243,8 +243,9 @@ namespace REX.BelveTro
                 Autodesk.Revit.DB.DefinitionGroup dGroup = null;
                 string strGroupName = groupName;
 
-                // Switches the application's shared parameter file to this path and does not
-                // restore the previous setting afterwards.
+                // Switches the application's shared parameter file to this path and restores the
+                // previous setting afterwards.
+                string strOldFile = Revit.Application().SharedParametersFilename;
                 Revit.Application().SharedParametersFilename = definitionFile;
                 Autodesk.Revit.DB.DefinitionFile defFile = Revit.Application().OpenSharedParameterFile();
 
@@ -282,6 +283,8 @@ namespace REX.BelveTro
                         }
                     }
                 }
+
+                Revit.Application().SharedParametersFilename = strOldFile;
             }
         }
 

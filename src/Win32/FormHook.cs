@@ -98,7 +98,8 @@ namespace Win32
                 if (256<= msg && msg <= 265)
                 {
                 	// Keys in KeysFilter bypass IsDialogMessage and reach the normal loop. Of
-                	// those, only Escape and Enter are mapped to the cancel and accept buttons.
+                	// those, only Escape and Enter are mapped to the cancel and accept buttons, on
+                	// their key-down message alone, so a press clicks once.
                 	if(!KeysFilter.Contains((int)key)){ //filter!
 	                    // After IsDialogMessage handles a message, the MSG is zeroed so the host
 	                    // loop dispatches nothing more.
@@ -119,7 +120,7 @@ namespace Win32
 	                        );
 	                    }
                     
-                    }else{
+                    }else if(msg == 256){ //WM_KEYDOWN
                         	
                     	if(key == 27){ //ESC
                     		if(FormRef != null && FormRef.CancelButton != null){

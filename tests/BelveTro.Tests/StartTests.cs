@@ -56,13 +56,14 @@ namespace BelveTro.Tests
 
             Result cancel = host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
             {
-                seen = new[] { f.Text, f.Controls.Find("RemoveRevitParamsLabel", true)[0].Text, f.Controls.Find("ExtractButton", true)[0].Text };
+                seen = new[] { f.Text, f.Controls.Find("RemoveRevitParamsLabel", true)[0].Text, f.Controls.Find("ExtractButton", true)[0].Text,
+                               Ext(f).Layout.Current?.Name, Ext(f).Data.V, Ext(f).Data.B };
                 Assert.NotNull(((PictureBox)f.Controls.Find("Logo", true)[0]).Image);
                 UiScript.Click(f, "Cancel");
             }));
             Result closeBox = host.Execute(new UiScript().On(UiScript.IsMainForm, f => f.Close()));
 
-            Assert.Equal(new[] { "Clean Project from REX Data", Texts.REX_Label1, Texts.REX_PushButton1 }, seen);
+            Assert.Equal(new[] { "Clean Project from REX Data", Texts.REX_Label1, Texts.REX_PushButton1, "Layout", host.App.VersionNumber, host.App.VersionBuild }, seen);
             Assert.Equal(new[] { Result.Cancelled, Result.Cancelled }, new[] { cancel, closeBox });
             Assert.True(bin.Concat(other).All(d => host.Doc.ParameterBindings.Contains(d)));
         }
@@ -94,7 +95,8 @@ namespace BelveTro.Tests
             File.WriteAllLines(file, new[] { "GROUP\tExtensions.2013", "PARAM\t" + RExtensionsCommon.getREXParameters_Region_CommonId + "\tParameters\tExtensions.2013", "PARAM\t" + Guid.NewGuid() + "\tData\tExtensions.2013" });
             host.App.SharedParametersFilename = file;
             List<ExternalDefinition> framework = host.App.OpenSharedParameterFile().Groups.Cast<DefinitionGroup>().SelectMany(g => g.Definitions.Cast<ExternalDefinition>()).ToList();
-            host.App.SharedParametersFilename = "";
+            // The user's own shared parameter file, which the run must leave set
+            host.App.SharedParametersFilename = Path.Combine(host.Root, "Other.txt");
             host.Bind(framework);
 
             ProgressWatch watch = new ProgressWatch();
@@ -116,6 +118,7 @@ namespace BelveTro.Tests
             Assert.False(Bound(host, framework), "framework group left");
             Assert.False(Bound(host, bin), "Bin/Revit group left");
             Assert.True(other.All(d => host.Doc.ParameterBindings.Contains(d)));
+            Assert.Equal(Path.Combine(host.Root, "Other.txt"), host.App.SharedParametersFilename);
             for (int i = 0; i < Groups.Length; i++)
                 Assert.Contains("Clean Project from REX Data ... " + (i + 1) + "/6 " + Groups[i], watch.Seen);
             Assert.DoesNotContain(System.Windows.Forms.Application.OpenForms.Cast<Form>(), UiScript.IsMainForm);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Autodesk.REX.Framework;
 using Autodesk.Revit.UI;
@@ -35,10 +36,33 @@ namespace BelveTro.Tests
             using (Form form = new Form())
             {
                 FormHook hook = new FormHook(form);
+
+                // The hook's handler as Windows calls it for one press of Enter and one of Escape
+                // (key-down, character and key-up): each press clicks its button once.
+                Button accept = new Button(), cancel = new Button();
+                form.Controls.AddRange(new Control[] { accept, cancel });
+                form.AcceptButton = accept;
+                form.CancelButton = cancel;
+                int accepted = 0, cancelled = 0;
+                accept.Click += (s, e) => accepted++;
+                cancel.Click += (s, e) => cancelled++;
+                MethodInfo invoked = typeof(FormHook).GetMethod("HookRef_HookInvoked", BindingFlags.NonPublic | BindingFlags.Instance);
+                IntPtr msg = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(User32.MSG)));
+                form.Shown += (s, e) =>
+                {
+                    foreach (int key in new[] { 13, 27 })
+                        foreach (int message in new[] { 256, 258, 257 })
+                        {
+                            Marshal.StructureToPtr(new User32.MSG { Msg = message, wParam = new IntPtr(key) }, msg, false);
+                            invoked.Invoke(hook, new object[] { null, new LocalWindowsHook.HookEventArgs { wParam = new IntPtr(1), lParam = msg } });
+                        }
+                };
                 bool updated = false;
                 form.Shown += (s, e) => { hook.Update(); updated = true; form.Close(); };
                 form.ShowDialog();
+                Marshal.FreeHGlobal(msg);
                 Assert.True(updated);
+                Assert.Equal(new[] { 1, 1 }, new[] { accepted, cancelled });
             }
         }
 
