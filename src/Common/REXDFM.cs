@@ -510,6 +510,7 @@ namespace REX.Common
                     else if (m_AllowReplaceObject)
                     {
                         m_ObjectControl[nameUnitObject] = fcd;
+                        return true;
                     }
                 }
             }
@@ -653,7 +654,7 @@ namespace REX.Common
             FormsControlData fcd = GetObject(UnitObject);
             if (fcd != null)
             {
-                double v_Value = this.ThisExtension.Units.Base(Value, fcd.nameUnit, fcd.power);
+                double v_Value = IsDisplayDef(fcd) ? this.ThisExtension.Units.CalculateToBase(Value, fcd.power, fcd.displayUnitDef.UnitDefinition) : this.ThisExtension.Units.Base(Value, fcd.nameUnit, fcd.power);
                 return fcd.InvokeUserValidation(v_Value);
             }
             return true;
@@ -670,7 +671,7 @@ namespace REX.Common
                 foreach (double d in Value)
                 {
                     val = d;
-                    val2 = this.ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power);
+                    val2 = IsDisplayDef(fcd) ? this.ThisExtension.Units.CalculateToBase(val, fcd.power, fcd.displayUnitDef.UnitDefinition) : this.ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power);
                     v_Value.Add(val2);
                 }
                 return fcd.InvokeUserValidationComplex(v_Value);

@@ -3,6 +3,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using System.Windows.Forms;
 using System.Drawing;
@@ -209,7 +210,7 @@ namespace REX.Common
 		{
 			LayoutItems.Add(new REXLayoutItem(REXLayoutItem.LayoutType.Layout,
 											Name,GroupName,Description,
-											655L,BottomDialog,Dialog,LayoutImage));
+											669L,BottomDialog,Dialog,LayoutImage));
 		}
 
 		/// <summary>
@@ -675,9 +676,10 @@ namespace REX.Common
 				return ;
 			}
 
+			// The loops run over copies, since the matching items are removed from the lists.
 			foreach (REXCRexToolbox.Toolbox.Tab t in Toolbox.Categories)
 			{
-				foreach (REXCRexToolbox.Toolbox.Item i in t.Items)
+				foreach (REXCRexToolbox.Toolbox.Item i in t.Items.Cast<REXCRexToolbox.Toolbox.Item>().ToList())
 				{
 					if(CompareNames(i.Name, Name))
 					{
@@ -685,7 +687,7 @@ namespace REX.Common
 					}
 				}
 			}
-			foreach (REXCRexToolbox.Toolbox.Item i in Toolbox.Items)
+			foreach (REXCRexToolbox.Toolbox.Item i in Toolbox.Items.Cast<REXCRexToolbox.Toolbox.Item>().ToList())
 			{
 				if(CompareNames(i.Name, Name))
 				{

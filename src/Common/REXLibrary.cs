@@ -53,10 +53,14 @@ namespace REX.Common
         public static void RedrawMainWindow()
         {
             System.IntPtr handle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-            Win32.User32.RECT rect = new Win32.User32.RECT();
-            // The empty RECT is passed with all-children, update-now and invalidate flags.
-            Win32.User32.RedrawWindow(handle, ref rect, IntPtr.Zero, (uint)Win32.User32.RedrawWindowFlags.RDW_ALLCHILDREN | (uint)Win32.User32.RedrawWindowFlags.RDW_UPDATENOW | (uint)Win32.User32.RedrawWindowFlags.RDW_INVALIDATE);
+            // No update rectangle and no region: the whole client area is invalidated, with
+            // all-children, update-now and invalidate flags.
+            RedrawWindow(handle, IntPtr.Zero, IntPtr.Zero, (uint)Win32.User32.RedrawWindowFlags.RDW_ALLCHILDREN | (uint)Win32.User32.RedrawWindowFlags.RDW_UPDATENOW | (uint)Win32.User32.RedrawWindowFlags.RDW_INVALIDATE);
         }
+
+        // RedrawWindow with a null update rectangle, which Win32.User32's form cannot pass
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool RedrawWindow(IntPtr hWnd, IntPtr lprcUpdate, IntPtr hrgnUpdate, uint flags);
 
         //! \brief Modal loop to short semaphore by current application
         //! \param Semaphore External variable to control the locker

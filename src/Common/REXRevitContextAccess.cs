@@ -35,7 +35,8 @@ namespace REX.Common
         public bool Event(REXAccess.REXAccessEvent Ev)
         {
             // Every save adds a new set of keys. A free suffix is found first (none, then ".1",
-            // ".2", and so on) so that repeated saves in one journal do not collide. Data parts
+            // ".2", and so on) so that repeated saves in one journal do not collide: a suffix whose
+            // first data key is a part of an earlier unsuffixed save is skipped too. Data parts
             // follow as REXJournalingModuleData<suffix>, then <suffix>.1, and so on.
             if (Ev == REXAccess.REXAccessEvent.SaveJournalingData)
             {
@@ -45,7 +46,7 @@ namespace REX.Common
                 int i = 0;
                 // Example: when both REXJournalingModuleName and REXJournalingModuleName.1 exist,
                 // the new suffix is ".2".
-                while (Journal.ContainsKey("REXJournalingModuleName" + extensionName))
+                while (Journal.ContainsKey("REXJournalingModuleName" + extensionName) || Journal.ContainsKey("REXJournalingModuleData" + extensionName))
                 {
                     extensionName = "." + (++i).ToString();
                 }
@@ -90,13 +91,14 @@ namespace REX.Common
                                     extName = "." + ary[1];
                                 }
                                 k++;
-                                // Reads data parts in order until the first key that is missing.
+                                // Reads data parts in order until the first key that is missing
+                                // or that is the first data key of a later save.
                                 // Empty parts are skipped but do not end the sequence.
                                 do
                                 {
                                     dataStr = null;
                                     String journalKey = "REXJournalingModuleData" + extName + (i == 0 ? "" : ("." + i.ToString()));
-                                    if (Data.ContainsKey(journalKey))
+                                    if (Data.ContainsKey(journalKey) && (i == 0 || !Data.ContainsKey("REXJournalingModuleName" + extName + "." + i.ToString())))
                                     {
                                         dataStr = Data[journalKey];
                                         if (!String.IsNullOrEmpty(dataStr))

@@ -554,6 +554,12 @@ namespace REX.Common
                 }
             }
 
+            // With no line to append to, the data starts a line of its own.
+            if (tmpArray.Count == 0)
+            {
+                tmpArray.Add("");
+            }
+
             int StringLength = 0;
             // Each line is capped at int.MaxValue - 1 characters. Before the first piece, the
             // separator is placed in front of the appended data so a reader can find where it

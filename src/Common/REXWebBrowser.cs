@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace REX.Common
 {
     /// <summary>
-    /// Navigates the given WebBrowser to URL on a new thread; set WB and URL before calling Start.
+    /// Navigates the given WebBrowser to URL from a new thread; set WB and URL before calling Start.
     /// </summary>
     public class REXWebBrowser
     {
@@ -14,18 +14,18 @@ namespace REX.Common
         #region Public methods
         public void Start()
         {
-            // The thread is started without an apartment state being set; WinForms WebBrowser
-            // usually needs an STA thread.
+            // The thread is started without an apartment state being set: it only posts the
+            // navigation to the thread that created the browser, which WebBrowser requires.
             System.Threading.ThreadStart ThreadInstance = new System.Threading.ThreadStart(StartThread);
             ThreadRef = new System.Threading.Thread(ThreadInstance);
             ThreadRef.Start();
         }
         /// <summary>
-        /// Runs on the worker thread; WB must not be null.
+        /// Runs on the worker thread; WB must not be null and must have a window handle.
         /// </summary>
         public void StartThread()
         {
-            WB.Navigate(URL);
+            WB.BeginInvoke(new System.Action<string>(WB.Navigate), URL);
         }
         #endregion
     }

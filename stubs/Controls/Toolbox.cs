@@ -136,10 +136,10 @@ namespace REX.Controls.Forms.CREXToolbox
             Host?.Changed();
         }
 
-        // Enumerates a copy: the layout code removes items inside its foreach loops.
+        // Like a list's, the enumerator fails once the collection changes during the loop.
         public IEnumerator GetEnumerator()
         {
-            return list.ToArray().GetEnumerator();
+            return list.GetEnumerator();
         }
     }
 }

@@ -115,19 +115,23 @@ namespace BelveTro.Tests
                 g.Clear(Color.Lime);
             Combo box = new Combo();
             box.ImageList.Images.Add(image);
-            box.Items.AddRange(new object[] { new ImageComboItem("Red", -1, true, Color.Red), new ImageComboItem(0), "Plain" });
+            box.Items.AddRange(new object[] { new ImageComboItem("Red", -1, true, Color.Red), new ImageComboItem(0), "Plain", new ImageComboItem("Blue", 0, false, Color.Blue) });
 
-            Bitmap canvas = new Bitmap(80, 48);
+            Bitmap canvas = new Bitmap(80, 64);
             using (Graphics g = Graphics.FromImage(canvas))
             {
                 box.Draw(g, 0, DrawItemState.None);
                 box.Draw(g, 1, DrawItemState.None);
                 box.Draw(g, 2, DrawItemState.Selected);
+                box.Draw(g, 3, DrawItemState.None);
             }
 
             Assert.Contains(Enumerable.Range(0, 80 * 16).Select(i => canvas.GetPixel(i % 80, i / 80)), c => c.R > 200 && c.G < 60 && c.B < 60);
             Assert.Equal(Color.Lime.ToArgb(), canvas.GetPixel(8, 24).ToArgb());
             Assert.Equal(SystemColors.Highlight.ToArgb(), canvas.GetPixel(2, 34).ToArgb());
+            // An item with text and an image shows both
+            Assert.Equal(Color.Lime.ToArgb(), canvas.GetPixel(8, 56).ToArgb());
+            Assert.Contains(Enumerable.Range(0, 64 * 16).Select(i => canvas.GetPixel(16 + i % 64, 48 + i / 64)), c => c.B > 200 && c.R < 60 && c.G < 60);
         }
 
         [Fact]

@@ -88,6 +88,11 @@ namespace BelveTro.Tests
                 Assert.True(system.LoadFromStringEx(ref strings, REXSystem.DataOperationType.All));
                 strings = new[] { "no data!" };
                 Assert.False(system.LoadFromStringEx(ref strings, REXSystem.DataOperationType.All));
+                // Merged data follows a separator on the last line, or on a line of its own
+                string[] add = { "data" }, to = { "line", "last" }, none = null;
+                Assert.True(system.MergeStrings(ref add, ref to));
+                Assert.True(system.MergeStrings(ref add, ref none));
+                Assert.Equal(new[] { "line", "last<@#SEP#@>data", "<@#SEP#@>data" }, to.Concat(none));
 
                 Assert.True(system.DataStackPush(REXSystem.DataOperationType.All, REXExtensionData.DataMode.ModeObject));
                 Assert.True(system.DataStackPop(REXSystem.DataOperationType.All, REXExtensionData.DataMode.ModeObject));

@@ -221,6 +221,24 @@ namespace BelveTro.Tests
 
             host.Execute(new UiScript().On(UiScript.IsMainForm, f => { loaded = Ext(f).Data.DateTimeDataCreation; UiScript.Click(f, "Cancel"); }));
             Assert.Equal(written, loaded);
+
+            // Data in two parts loads, and the next run's save takes keys apart from those parts
+            IDictionary<string, string> journal = host.CommandData.JournalData;
+            string data = journal["REXJournalingModuleData"];
+            journal["REXJournalingModuleData"] = data.Substring(0, 8);
+            journal.Add("REXJournalingModuleData.1", data.Substring(8));
+            loaded = DateTime.MaxValue;
+            host.Execute(new UiScript()
+                .On(UiScript.IsMainForm, f => { loaded = Ext(f).Data.DateTimeDataCreation; UiScript.Click(f, "OK"); })
+                .On(UiScript.IsMessageBox, f => UiScript.Click(f, "No")));
+            Assert.Equal(written, loaded);
+            Assert.Equal("REX.BelveTro", journal["REXJournalingModuleName.2"]);
+            Assert.True(journal.ContainsKey("REXJournalingModuleData.2"));
+
+            // The first save is loaded without the part of the later one
+            loaded = DateTime.MaxValue;
+            host.Execute(new UiScript().On(UiScript.IsMainForm, f => { loaded = Ext(f).Data.DateTimeDataCreation; UiScript.Click(f, "Cancel"); }));
+            Assert.Equal(written, loaded);
         }
 
         [Fact]

@@ -110,6 +110,12 @@ namespace BelveTro.Tests
                 dfm.SetDataText(force, "2");
                 Assert.Equal(new[] { "error 7", "error abc", "error 4", "ok 2" }, events);
                 Assert.Equal(new[] { 4000.0, 2000.0 }, seen.Distinct());
+
+                // A control with a display definition of its own also validates in base units
+                UnitTextBox display = Box(f, "Display");
+                dfm.AddDisplayUnitObject(display, EUnitType.Length, 1, new REXDFM.DisplayDefinition { UnitDefinition = "mm", UnitSymbol = "mm", DisplayType = REXUnitsDisplayTypes.REX_DisplayNormal });
+                dfm.SetUserValidFunction(display, (v, o) => v < 3);
+                Assert.Equal(new[] { true, false }, new[] { dfm.ValidateDataBase(display, 2.5), dfm.ValidateDataBase(display, 3.5) });
             });
         }
 

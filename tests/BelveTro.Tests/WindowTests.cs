@@ -133,6 +133,12 @@ namespace BelveTro.Tests
                 Assert.Equal("First Layout Tabs", Toolbox(f));
                 Assert.Equal("First 1010", Shown(f, layout));
 
+                // The bottom dialog below, the right dialog and the note on tabs
+                layout.AddLayout_OptionsList_ToolBarMenu_ToolBar_BottomDialog_RightDialogAndHtmlNoteOnTabs("Bottom", "", "Bottom", new Panel(), new Panel(), null);
+                layout.ToolboxUpdate();
+                layout.SelectLayout("Bottom");
+                Assert.Equal(REXUI.SetupOptions.List | REXUI.SetupOptions.TabView | REXUI.SetupOptions.TabNote | REXUI.SetupOptions.DialogBottom | REXUI.SetupOptions.ToolBar | REXUI.SetupOptions.ToolMenu, (REXUI.SetupOptions)layout.Current.Options);
+
                 IREXProgress progress = Ext(f).System.SystemBase.Tools.Progress;
                 progress.Show(f, 4);
                 progress.Header = "Checking";

@@ -63,16 +63,13 @@ namespace REX.Common.Engine.Controls
                 forecolor = item.ForeColor != Color.FromKnownColor(KnownColor.Transparent) ? item.ForeColor : e.ForeColor;
                 font = item.Mark ? new Font(e.Font, FontStyle.Bold) : e.Font;
 
-                // An item with an image shows only the image; its text is drawn only when
-                // ImageIndex is -1.
+                // An item with an image shows the image in front of its text; with ImageIndex -1
+                // only the text is drawn.
                 if (item.ImageIndex != -1)
                 {
                     this.ImageList.Draw(e.Graphics, e.Bounds.Left, e.Bounds.Top, item.ImageIndex);
                 }
-                else
-                {
-                    e.Graphics.DrawString(item.Text, font, new SolidBrush(forecolor), e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
-                }
+                e.Graphics.DrawString(item.Text, font, new SolidBrush(forecolor), e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
             }
             else
             {
