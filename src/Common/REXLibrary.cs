@@ -55,12 +55,8 @@ namespace REX.Common
             System.IntPtr handle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
             // No update rectangle and no region: the whole client area is invalidated, with
             // all-children, update-now and invalidate flags.
-            RedrawWindow(handle, IntPtr.Zero, IntPtr.Zero, (uint)Win32.User32.RedrawWindowFlags.RDW_ALLCHILDREN | (uint)Win32.User32.RedrawWindowFlags.RDW_UPDATENOW | (uint)Win32.User32.RedrawWindowFlags.RDW_INVALIDATE);
+            Win32.User32.RedrawWindow(handle, IntPtr.Zero, IntPtr.Zero, (uint)Win32.User32.RedrawWindowFlags.RDW_ALLCHILDREN | (uint)Win32.User32.RedrawWindowFlags.RDW_UPDATENOW | (uint)Win32.User32.RedrawWindowFlags.RDW_INVALIDATE);
         }
-
-        // RedrawWindow with a null update rectangle, which Win32.User32's form cannot pass
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool RedrawWindow(IntPtr hWnd, IntPtr lprcUpdate, IntPtr hrgnUpdate, uint flags);
 
         //! \brief Modal loop to short semaphore by current application
         //! \param Semaphore External variable to control the locker

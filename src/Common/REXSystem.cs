@@ -506,20 +506,25 @@ namespace REX.Common
             BinaryReader BinReader = new BinaryReader(File.Open(FullPath, FileMode.Open, FileAccess.Read));
             bool Ok = true;
 
-            if (Operation == DataOperationType.All || Operation == DataOperationType.Data)
+            try
             {
-                Ok = ThisExtension.GetData().Load(ref BinReader, REXExtensionData.DataMode.ModeFile);
-            }
-
-            if (Ok)
-            {
-                if (Operation == DataOperationType.All || Operation == DataOperationType.Results)
+                if (Operation == DataOperationType.All || Operation == DataOperationType.Data)
                 {
-                    Ok = ThisExtension.GetResults().Load(ref BinReader, REXExtensionData.DataMode.ModeFile);
+                    Ok = ThisExtension.GetData().Load(ref BinReader, REXExtensionData.DataMode.ModeFile);
+                }
+
+                if (Ok)
+                {
+                    if (Operation == DataOperationType.All || Operation == DataOperationType.Results)
+                    {
+                        Ok = ThisExtension.GetResults().Load(ref BinReader, REXExtensionData.DataMode.ModeFile);
+                    }
                 }
             }
-
-            BinReader.Close();
+            finally
+            {
+                BinReader.Close();
+            }
 
             // This runs after every load attempt that got past OnDataLoad, passing whether it
             // succeeded.

@@ -54,6 +54,10 @@ namespace Win32
 		[DllImport("user32.dll")]
 		public static extern bool RedrawWindow(IntPtr hWnd, ref RECT lprcUpdate, IntPtr hrgnUpdate, uint flags);
 
+		// IntPtr.Zero as the update rectangle redraws the whole window.
+		[DllImport("user32.dll")]
+		public static extern bool RedrawWindow(IntPtr hWnd, IntPtr lprcUpdate, IntPtr hrgnUpdate, uint flags);
+
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		public static extern int IsDialogMessage(IntPtr hDlg, IntPtr lpMsg);
 
