@@ -32,7 +32,20 @@ namespace Autodesk.Revit.DB
             document.Add(this);
         }
 
-        public ElementId Id { get; private set; }
+        private ElementId id;
+        internal bool Deleted;
+
+        // A deleted element is an invalid object: reading its Id throws.
+        public ElementId Id
+        {
+            get
+            {
+                if (Deleted)
+                    throw new InvalidOperationException("The element was deleted.");
+                return id;
+            }
+            private set { id = value; }
+        }
         public string UniqueId { get; private set; }
         public Document Document { get; }
 
@@ -142,6 +155,7 @@ namespace Autodesk.Revit.DB
         public void Delete(Element element)
         {
             Elements.Remove(element);
+            element.Deleted = true;
         }
 
         internal void Add(Element element)

@@ -27,6 +27,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Type KeyType { get; }
         // The declared type of a simple field, the element type of an array, the value type of a map.
         public Type ValueType { get; }
+        // Set by the field's builder; undefined for a field without units.
+        internal UnitType UnitType = UnitType.UT_Undefined;
     }
 
     public class Schema
@@ -74,20 +76,23 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
         {
-            fields.Add(new Field(fieldName, ContainerType.Simple, null, fieldType));
-            return new FieldBuilder();
+            Field field = new Field(fieldName, ContainerType.Simple, null, fieldType);
+            fields.Add(field);
+            return new FieldBuilder(field);
         }
 
         public FieldBuilder AddArrayField(string fieldName, Type fieldType)
         {
-            fields.Add(new Field(fieldName, ContainerType.Array, null, fieldType));
-            return new FieldBuilder();
+            Field field = new Field(fieldName, ContainerType.Array, null, fieldType);
+            fields.Add(field);
+            return new FieldBuilder(field);
         }
 
         public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType)
         {
-            fields.Add(new Field(fieldName, ContainerType.Map, keyType, valueType));
-            return new FieldBuilder();
+            Field field = new Field(fieldName, ContainerType.Map, keyType, valueType);
+            fields.Add(field);
+            return new FieldBuilder(field);
         }
 
         public Schema Finish()
@@ -98,13 +103,18 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class FieldBuilder
     {
-        internal FieldBuilder()
+        private readonly Field field;
+
+        internal FieldBuilder(Field field)
         {
+            this.field = field;
         }
 
-        // Entities keep values in the units they are given, so a field's unit type changes nothing.
+        // Entities keep values in the units they are given; the unit type only decides whether the
+        // display-unit Get may read the field.
         public void SetUnitType(UnitType unitType)
         {
+            field.UnitType = unitType;
         }
     }
 
@@ -138,8 +148,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         // Values are stored as given, so the display unit only has to match the one used to Set.
+        // A field without units has no display unit to read it in.
         public T Get<T>(Field field, DisplayUnitType displayUnit)
         {
+            if (field.UnitType == UnitType.UT_Undefined)
+                throw new ArgumentException("The field " + field.FieldName + " has no unit type.");
             return Get<T>(field);
         }
 

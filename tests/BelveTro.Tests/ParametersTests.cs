@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Autodesk.REX.Framework;
 using Autodesk.Revit.DB;
 using REX.Common;
@@ -56,6 +57,15 @@ namespace BelveTro.Tests
             Host.InWindow((ext, f) => act(ext, (REXStorage)ext.Revit.Parameters, new REXParameters()));
         }
 
+        /// <summary>An extension's parameter storage whose save-to-string handler fails.</summary>
+        private class FailingSave : REXParameters
+        {
+            public override bool OnSaveToString(ref string[] Strings, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+            {
+                return false;
+            }
+        }
+
         private bool Bound(IEnumerable<ExternalDefinition> definitions)
         {
             return definitions.All(d => Host.Doc.ParameterBindings.Contains(d));
@@ -74,8 +84,14 @@ namespace BelveTro.Tests
             {
                 Application app = ext.Revit.Application();
                 Assert.False(p.Exists(app));
+                // A category outside the framework's list, asked for by a subscriber.
+                BuiltInCategory asked = (BuiltInCategory)(-2000151);
+                Host.Doc.AddCategory(asked, true);
+                Element added = new Element(Host.Doc, asked);
+                p.QueryCategories += list => list.Add(asked);
                 Assert.True(p.Setup(ext));
                 Assert.True(Bound(Group));
+                Assert.NotNull(p.GetElementParameter(added, Type.Extensions));
                 Assert.True(p.Exists(app));
                 Assert.Equal("2013.5", p.GetValue(Host.Doc.ProjectInformation, Type.Parameters));
                 Assert.Equal("user.txt", app.SharedParametersFilename);
@@ -111,11 +127,23 @@ namespace BelveTro.Tests
             {
                 Assert.True(p.Setup(ext));
                 Assert.True(p.SaveToHost(Wall, REXSystem.DataOperationType.All));
+                // A failed data write or a failed save handler is no success, and keeps what is stored.
+                Assert.False(p.SaveToHost(new Element(Host.Doc, BuiltInCategory.OST_Doors), REXSystem.DataOperationType.All));
+                REXParameters failing = new FailingSave();
+                failing.Setup(ext);
+                Assert.False(failing.SaveToHost(Wall, REXSystem.DataOperationType.All));
+                Assert.True(p.LoadFromHost(Wall, REXSystem.DataOperationType.All));
                 Assert.Equal(REXParameter.ParameterState.Ok, s.State(Wall));
                 Assert.True(s.LoadFromHost(Wall));
                 Assert.True(s.SaveToHost(Wall));
                 Assert.False(p.LoadFromHost(Wall, REXSystem.DataOperationType.All));
                 Assert.True(s.LoadFromHost(Wall));
+
+                // Named blobs in the parameters: plain values read back, other types are refused.
+                Assert.True(p.SaveToHost(Wall, "n", (object)new List<int> { 1, 2 }));
+                Assert.Equal(new List<int> { 1, 2 }, p.LoadFromHost(Wall, "n"));
+                Assert.True(p.SaveToHost(Wall, "v", (object)new Version(1, 2)));
+                Assert.Throws<SerializationException>(() => p.LoadFromHost(Wall, "v"));
 
                 // Regional settings kept in the parameters, none in the extensible storage.
                 IREXPreferences2 preferences = (IREXPreferences2)ext.Context.Engine.Preferences;
@@ -144,9 +172,18 @@ namespace BelveTro.Tests
 
                 Assert.True(p.FreeGeneratedElements(new List<int> { wall }));
                 Assert.True(p.ClearGeneratedElements(true));
-                Assert.Null(Host.Doc.GetElement(extra.Id));
+                Assert.Null(Host.Doc.GetElement(new ElementId(extraId)));
                 Assert.Same(Wall, Host.Doc.GetElement(Wall.Id));
                 Assert.Empty(p.LoadGeneratedElements());
+
+                // In selection mode only the selected recorded element goes, with its record.
+                Element selected = new Element(Host.Doc, BuiltInCategory.OST_Walls);
+                int selectedId = selected.Id.IntegerValue;
+                Assert.True(p.SaveGeneratedElements(new List<int> { wall, selectedId }));
+                Host.UiApp.ActiveUIDocument.Selection.Elements.Insert(selected);
+                Assert.True(p.ClearGeneratedElements(false));
+                Assert.Null(Host.Doc.GetElement(new ElementId(selectedId)));
+                Assert.Equal(new[] { wall }, p.LoadGeneratedElements().Keys);
             });
         }
 

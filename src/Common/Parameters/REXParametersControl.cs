@@ -74,10 +74,6 @@ namespace REX.Common.Parameters
                             break;
                         }
                     }
-
-                    // This resets Res to true after the loop, so a failed read-back does not stop
-                    // the Id and Extension writes below.
-                    Res = true;
                 }
                 else
                     Res = false;

@@ -91,9 +91,14 @@ namespace REX.Common.Parameters
         {
             string oldExtensionName = InternalExtensionName;
             InternalExtensionName = name;
-            bool result = RemoveFromElement(element);
-            InternalExtensionName = oldExtensionName;
-            return result;
+            try
+            {
+                return RemoveFromElement(element);
+            }
+            finally
+            {
+                InternalExtensionName = oldExtensionName;
+            }
         }
 
         public virtual object LoadFromHost(TElement element, string name)
@@ -104,6 +109,7 @@ namespace REX.Common.Parameters
                 if (result)
                 {
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new REXBlobBinder(GetType().Assembly);
                     ms.Seek(0, System.IO.SeekOrigin.Begin);
                     object obj = bf.Deserialize(ms);
                     return obj;
@@ -132,10 +138,15 @@ namespace REX.Common.Parameters
             InternalStream = Data;
             string oldExtensionName = InternalExtensionName;
             InternalExtensionName = Name;
-            bool result = SaveToElement(Element, DataOperationType.All, DataMode.ModeObject);
-            InternalExtensionName = oldExtensionName;
-            InternalStream = null;
-            return result;
+            try
+            {
+                return SaveToElement(Element, DataOperationType.All, DataMode.ModeObject);
+            }
+            finally
+            {
+                InternalExtensionName = oldExtensionName;
+                InternalStream = null;
+            }
         }
 
         public override bool SaveToHost(TElement Element, DataOperationType OperationType)
@@ -178,10 +189,15 @@ namespace REX.Common.Parameters
             InternalStream = Data;
             string oldExtensionName = InternalExtensionName;
             InternalExtensionName = Name;
-            bool result = LoadFromElement(Element, DataOperationType.All, DataMode.ModeObject);
-            InternalExtensionName = oldExtensionName;
-            InternalStream = null;
-            return result;
+            try
+            {
+                return LoadFromElement(Element, DataOperationType.All, DataMode.ModeObject);
+            }
+            finally
+            {
+                InternalExtensionName = oldExtensionName;
+                InternalStream = null;
+            }
         }
 
         private bool RemoveCompatible = false;
@@ -418,7 +434,7 @@ namespace REX.Common.Parameters
                     Buffer.AddRange(content);
                 }
             }
-            return true;
+            return Result;
         }
 
         private bool LoadFromBuffer(ref List<char> Buffer, DataOperationType Operation, DataMode DataModeSet)

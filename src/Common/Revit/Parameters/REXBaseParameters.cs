@@ -192,6 +192,7 @@ namespace REX.Common.Revit.Parameters
 			{
                 List<BuiltInCategory> builtInCatDlg = new List<BuiltInCategory>();
                 QueryCategories(builtInCatDlg);
+                ListCategory.AddRange(builtInCatDlg);
 			}
 
 			return Setup( RevitApp, GetExtensionName, this.ListCategory, false, Remove );
@@ -405,9 +406,8 @@ namespace REX.Common.Revit.Parameters
 					{
 						// search extensions
                         List<Autodesk.Revit.DB.Element> HostElements = new List<Autodesk.Revit.DB.Element>();
-                        // This re-resolves the host from Element, independently of the
-                        // RecognizeHost flag passed here.
-                        List<string> Ids = GetExtensionsIdFromElement(Element, ref HostElements);
+                        // This resolves the host from Element as the RecognizeHost flag says.
+                        List<string> Ids = GetExtensionsIdFromElement(Element, ref HostElements, RecognizeHost);
 						if( Ids != null && Ids.Count > 0 )
 						{
 							HostElementRet = HostElements[ 0 ];
@@ -1112,9 +1112,9 @@ namespace REX.Common.Revit.Parameters
                             // are deleted and released. Other selected elements are untouched.
                             if (Stored.TryGetValue(el.Id.IntegerValue, out unique) && unique == el.UniqueId)
 							{
-								ActiveDocument.Delete( el );
-
 								Stored.Remove( el.Id.IntegerValue );
+
+								ActiveDocument.Delete( el );
 
 								if( !Save )
 								{

@@ -242,7 +242,7 @@ namespace REX.Common.Revit.Storage
 
 
         // Get the value
-        if (schemaPropertyAttribute == null)
+        if ((schemaPropertyAttribute == null) || (schemaPropertyAttribute.Unit == UnitType.UT_Undefined))
         {
           MethodInfo method = entityType.GetMethod("Get", new Type[] { typeof(Field) });
 

@@ -386,6 +386,9 @@ namespace REX.Common.Revit.Storage
                     // Assign to input object.
                     BinaryFormatter formatter = new BinaryFormatter();
 
+                    // Only the extension's own types and plain values are read back.
+                    formatter.Binder = new Common.Parameters.REXBlobBinder(ThisExtension != null ? ThisExtension.GetType().Assembly : GetType().Assembly);
+
                     // Go to begin of memory stream.
                     mem.Seek(0, System.IO.SeekOrigin.Begin);
 
@@ -638,21 +641,22 @@ namespace REX.Common.Revit.Storage
             }
 
             string[] strings = null;
+            bool saved;
 
             if (ThisExtension != null)
             {
                 ThisExtension.GetData().NoHeader = true; // The header can has individual part.
 
-                ThisExtension.System.SaveToStringEx(ref strings, operation, dataModeSet);
+                saved = ThisExtension.System.SaveToStringEx(ref strings, operation, dataModeSet);
 
                 ThisExtension.GetData().NoHeader = false;
             }
             else
             {
-                this.OnSaveToString(ref strings, REXSystem.DataOperationType.All);
+                saved = this.OnSaveToString(ref strings, REXSystem.DataOperationType.All);
             }
 
-            if (strings != null)
+            if (saved && strings != null)
             {
                 if (strings.Length > 0)
                 {

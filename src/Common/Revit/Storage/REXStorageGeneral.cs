@@ -611,8 +611,7 @@ namespace REX.Common.Revit.Storage
                 if (s.DynamicUpdateExtensions.ContainsKey(name))
                     return s.DynamicUpdateExtensions[name];
             }
-            // This returns true even when defaultValue is false.
-            return true;
+            return defaultValue;
         }
 
         /// <summary>
@@ -665,8 +664,7 @@ namespace REX.Common.Revit.Storage
         /// <param name="document">Document {if null active document}</param>
         public void EnableGlobalDynamicUpdate(bool enable, Document document = null)
         {
-            // Unlike the other methods, this one has no Valid() check, so a null document with no
-            // active document fails here.
+            if (!this.Valid()) return;
             Element e = this.GetProjectInformation(document);
             if (e == null) return;
             using (REXStorageProjectInformation s = new REXStorageProjectInformation(e) { ReadOnly = false })
