@@ -365,6 +365,7 @@ namespace REX.Common
 					{
 						Buffer = Data.ReadBytes((int)Length);
 						Formater = new BinaryFormatter();
+						Formater.Binder = new Parameters.REXBlobBinder(this.GetType().Assembly);
 						TestStream = new MemoryStream(Buffer, 0, (int)Length);
 						Ok &= this.OnLoad(ref TestStream, ref Formater);
 					}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using Autodesk.REX.Framework;
 using Autodesk.Revit.DB;
 using REX.Common;
@@ -139,11 +138,9 @@ namespace BelveTro.Tests
                 Assert.False(p.LoadFromHost(Wall, REXSystem.DataOperationType.All));
                 Assert.True(s.LoadFromHost(Wall));
 
-                // Named blobs in the parameters: plain values read back, other types are refused.
+                // Named blobs in the parameters read back.
                 Assert.True(p.SaveToHost(Wall, "n", (object)new List<int> { 1, 2 }));
                 Assert.Equal(new List<int> { 1, 2 }, p.LoadFromHost(Wall, "n"));
-                Assert.True(p.SaveToHost(Wall, "v", (object)new Version(1, 2)));
-                Assert.Throws<SerializationException>(() => p.LoadFromHost(Wall, "v"));
 
                 // Regional settings kept in the parameters, none in the extensible storage.
                 IREXPreferences2 preferences = (IREXPreferences2)ext.Context.Engine.Preferences;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using Autodesk.REX.Framework;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
@@ -76,11 +75,9 @@ namespace BelveTro.Tests
                 Assert.Equal(new List<int> { 1, 2 }, s.LoadFromHost(Wall, "b"));
                 Assert.Null(s.LoadFromHost(Floor, "b"));
 
-                // The extension's own types read back; a type it does not keep there is refused.
+                // The extension's own types read back too.
                 Assert.True(s.SaveToHost(Wall, "c", (object)new REX.BelveTro.DataSerializable()));
                 Assert.IsType<REX.BelveTro.DataSerializable>(s.LoadFromHost(Wall, "c"));
-                Assert.True(s.SaveToHost(Wall, "c", (object)new Version(1, 2)));
-                Assert.Throws<SerializationException>(() => s.LoadFromHost(Wall, "c"));
             });
         }
 

@@ -6,9 +6,9 @@ using System.Runtime.Serialization;
 namespace REX.Common.Parameters
 {
     /// <summary>
-    /// Binds for the binary formatter of the named blobs only the types saved there: the types of
-    /// the caller's assembly, primitives, strings, decimals and dates, and arrays, lists and
-    /// dictionaries of these. Any other type stops the read with a SerializationException.
+    /// Binds for the binary formatter of stored data (named blobs, extension data) only the types
+    /// saved there: the types of the caller's assembly, plain values and strings, and arrays, lists
+    /// and dictionaries of these. Any other type stops the read with a SerializationException.
     /// </summary>
     public class REXBlobBinder : SerializationBinder
     {
@@ -47,8 +47,8 @@ namespace REX.Common.Parameters
 
             // A dictionary writes its equality comparer too.
             Type Base = Checked.BaseType;
-            return Checked.IsPrimitive || Checked == typeof(string) || Checked == typeof(decimal) || Checked == typeof(DateTime) ||
-                Checked == typeof(List<>) || Checked == typeof(Dictionary<,>) || Checked == typeof(KeyValuePair<,>) ||
+            return Checked.IsValueType || Checked == typeof(string) ||
+                Checked == typeof(List<>) || Checked == typeof(Dictionary<,>) ||
                 (Base != null && Base.IsGenericType && Base.GetGenericTypeDefinition() == typeof(EqualityComparer<>));
         }
     }
