@@ -54,7 +54,8 @@ namespace REX.Common.Engine.Controls
             // A negative index draws the edit area, which shows the control's current Text.
             if (e.Index < 0)
             {
-                e.Graphics.DrawString(this.Text, e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
+                using (SolidBrush brush = new SolidBrush(e.ForeColor))
+                    e.Graphics.DrawString(this.Text, e.Font, brush, e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
             }
             else if (this.Items[e.Index].GetType() == typeof(ImageComboItem))
             {
@@ -69,12 +70,17 @@ namespace REX.Common.Engine.Controls
                 {
                     this.ImageList.Draw(e.Graphics, e.Bounds.Left, e.Bounds.Top, item.ImageIndex);
                 }
-                e.Graphics.DrawString(item.Text, font, new SolidBrush(forecolor), e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
+                using (SolidBrush brush = new SolidBrush(forecolor))
+                    e.Graphics.DrawString(item.Text, font, brush, e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
+                // The bold font was made for this item alone.
+                if (item.Mark)
+                    font.Dispose();
             }
             else
             {
                 // Items of any other type are drawn with ToString.
-                e.Graphics.DrawString(this.Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
+                using (SolidBrush brush = new SolidBrush(e.ForeColor))
+                    e.Graphics.DrawString(this.Items[e.Index].ToString(), e.Font, brush, e.Bounds.Left + imgs.ImageSize.Width, e.Bounds.Top);
             }
             e.DrawFocusRectangle();
             base.OnDrawItem(e);
