@@ -36,23 +36,11 @@ namespace Win32
 			public int ptY;
 		}
 
-		[StructLayout(LayoutKind.Sequential)]
-		public struct RECT
-		{
-			public int Left;
-			public int Top;
-			public int Right;
-			public int Bottom;
-		}
-
 		[DllImport("user32.dll")]
 		public static extern bool IsWindow(IntPtr hWnd);
 
 		[DllImport("user32.dll")]
 		public static extern bool SetForegroundWindow(IntPtr hWnd);
-
-		[DllImport("user32.dll")]
-		public static extern bool RedrawWindow(IntPtr hWnd, ref RECT lprcUpdate, IntPtr hrgnUpdate, uint flags);
 
 		// IntPtr.Zero as the update rectangle redraws the whole window.
 		[DllImport("user32.dll")]
