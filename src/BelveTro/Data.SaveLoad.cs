@@ -12,9 +12,6 @@ namespace REX.BelveTro
         // RS2014  REX_CS - DataSerializable_File
         internal DataSerializable DataSerializableRef;
 
-        // Old-mode names of the switches below
-        private static class EnumDataMode { public const DataMode Chunk = DataMode.ModeFile, Neutral = DataMode.ModeObject, Protect = DataMode.ModeProject; }
-
         public Data(REXExtension Ext) : base(Ext)
         {
             // Version written with the data; OnLoad branches on VersionLoaded, so raising this
@@ -25,7 +22,7 @@ namespace REX.BelveTro
             // later replaces it.
             DataSerializableRef = new DataSerializable();
 
-            // The host application of the extension that owns the data, for V and B.
+            // The host application of the extension that owns the data, for VersionNumber and VersionBuild.
             ApplicationRef = Ext.Revit.Application();
         }
 
@@ -61,15 +58,15 @@ namespace REX.BelveTro
             switch (Mode)
             {
                 // Modo de dados byte array / xml
-                case EnumDataMode.Chunk:
+                case DataMode.ModeFile:
                     break;
 
                 // Modo de dados neutro
-                case EnumDataMode.Neutral:
+                case DataMode.ModeObject:
                     break;
 
                 // Modo de dados protegido
-                case EnumDataMode.Protect:
+                case DataMode.ModeProject:
                     break;
             }
 
@@ -85,7 +82,7 @@ namespace REX.BelveTro
             switch (Mode)
             {
                 // Modo de dados byte array / xml
-                case EnumDataMode.Chunk:
+                case DataMode.ModeFile:
 
                     // Only version 1 has a case; any other loaded version falls through and reads
                     // nothing.
@@ -100,11 +97,11 @@ namespace REX.BelveTro
                     break;
 
                 // Modo de dados neutro
-                case EnumDataMode.Neutral:
+                case DataMode.ModeObject:
                     break;
 
                 // Modo de dados protegido
-                case EnumDataMode.Protect:
+                case DataMode.ModeProject:
                     break;
             }
 
