@@ -63,14 +63,14 @@ namespace REX.BelveTro
     {
         /// <summary>
         /// The host application handle, taken from the extension when the data is created, is
-        /// kept out of serialization. V and B throw when the extension has no host application.
+        /// kept out of serialization. VersionNumber and VersionBuild throw when the extension has no host application.
         /// </summary>
         [REXDisableSerialization()]
         private Autodesk.Revit.ApplicationServices.Application ApplicationRef = null;
 
         /// <value>Get Revit application version</value>
         /// <seealso cref="T:REX.BelveTro.Data" />
-        public String V
+        public String VersionNumber
         {
             get
             {
@@ -80,7 +80,7 @@ namespace REX.BelveTro
 
         /// <value>Get Revit application version build</value>
         /// <seealso cref="T:REX.BelveTro.Data" />
-        public String B
+        public String VersionBuild
         {
             get
             {

@@ -57,7 +57,7 @@ namespace BelveTro.Tests
             Result cancel = host.Execute(new UiScript().On(UiScript.IsMainForm, f =>
             {
                 seen = new[] { f.Text, f.Controls.Find("RemoveRevitParamsLabel", true)[0].Text, f.Controls.Find("ExtractButton", true)[0].Text,
-                               Ext(f).Layout.Current?.Name, Ext(f).Data.V, Ext(f).Data.B };
+                               Ext(f).Layout.Current?.Name, Ext(f).Data.VersionNumber, Ext(f).Data.VersionBuild };
                 Assert.NotNull(((PictureBox)f.Controls.Find("Logo", true)[0]).Image);
                 UiScript.Click(f, "Cancel");
             }));
