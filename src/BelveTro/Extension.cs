@@ -88,10 +88,9 @@ namespace REX.BelveTro
             System.SetCaption();
             UI.SetLogo(REX.BelveTro.Properties.Resources.REX_logo);
 
-            // Layout option bits are combined with OR, so both masks stay set: 14336 | 642 =
-            // 14978.
-            Layout.ConstOptions = 14336L;
-            Layout.ConstOptions |= 642L;
+            // Layout option bits are combined with OR, so both masks stay set.
+            Layout.ConstOptionsByEnum = REXUI.SetupOptions.FormFixed | REXUI.SetupOptions.VSplitFixed | REXUI.SetupOptions.HSplitFixed;
+            Layout.ConstOptionsByEnum |= REXUI.SetupOptions.TabDialog | REXUI.SetupOptions.ToolBar | REXUI.SetupOptions.ToolMenu;
             Layout.AddLayout(new REXLayoutItem(REXLayoutItem.LayoutType.Layout, "Layout", "", "Layout",
                                                0L, null, null, REX.BelveTro.Properties.Resources.REX_logo));
 
@@ -241,7 +240,6 @@ namespace REX.BelveTro
             if (File.Exists(definitionFile))
             {
                 Autodesk.Revit.DB.DefinitionGroup dGroup = null;
-                string strGroupName = groupName;
 
                 // Switches the application's shared parameter file to this path and restores the
                 // previous setting afterwards.
@@ -252,7 +250,7 @@ namespace REX.BelveTro
                 // Only the first group with an exact, case-sensitive name match is used.
                 foreach (Autodesk.Revit.DB.DefinitionGroup definitionGroup in defFile.Groups)
                 {
-                    if (definitionGroup.Name == strGroupName)
+                    if (definitionGroup.Name == groupName)
                     {
                         dGroup = definitionGroup;
                         break;
@@ -442,9 +440,7 @@ namespace REX.BelveTro
         //! \brief   Create the extension object
         public override bool Create()
         {
-            bool bResult = base.Create();
-
-            return bResult;
+            return base.Create();
 		}
 
 		#region  Extension Setup
