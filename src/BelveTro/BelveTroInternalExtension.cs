@@ -27,7 +27,7 @@ namespace REX.BelveTro
             }
         }
 
-        public int Compare(object st_element, object nd_element)
+        public int Compare(object first_element, object second_element)
         {
             throw new System.Exception("The method or operation is not implemented.");
         }
