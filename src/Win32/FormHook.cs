@@ -30,12 +30,12 @@ namespace Win32
 			FormRef.FormClosed += new FormClosedEventHandler(FormRef_FormClosed);
 			
 			KeysFilter = new List<int>();
-			KeysFilter.Add(40); //filter!
-			KeysFilter.Add(38); //filter!
-			KeysFilter.Add(13); //filter!
-			KeysFilter.Add(27); //filter!
-			KeysFilter.Add(37); //filter!
-			KeysFilter.Add(39); //filter!
+			KeysFilter.Add((int)Keys.Down); //filter!
+			KeysFilter.Add((int)Keys.Up); //filter!
+			KeysFilter.Add((int)Keys.Enter); //filter!
+			KeysFilter.Add((int)Keys.Escape); //filter!
+			KeysFilter.Add((int)Keys.Left); //filter!
+			KeysFilter.Add((int)Keys.Right); //filter!
 		}
 		
 		public void Update(){
@@ -122,12 +122,12 @@ namespace Win32
                     
                     }else if(msg == 256){ //WM_KEYDOWN
                         	
-                    	if(key == 27){ //ESC
+                    	if(key == (uint)Keys.Escape){ //ESC
                     		if(FormRef != null && FormRef.CancelButton != null){
                     			FormRef.CancelButton.PerformClick();
                     		}
                     		
-                    	}else if(key == 13){ //ENTER
+                    	}else if(key == (uint)Keys.Enter){ //ENTER
                     		if(FormRef != null && FormRef.AcceptButton != null){
                     			FormRef.AcceptButton.PerformClick();
                     		}
@@ -150,16 +150,16 @@ namespace Win32
 		}
 		
 		private static void FixWin32TabOrder(Control.ControlCollection containerControls){
-			SortedDictionary<int, Control> tabsOrdenated = new SortedDictionary<int, Control>();
+			SortedDictionary<int, Control> tabsOrdered = new SortedDictionary<int, Control>();
 			
 			foreach(Control ctn in containerControls){
 				// When controls share a TabIndex, only the first is reordered and recursed into.
-				if(!tabsOrdenated.ContainsKey(ctn.TabIndex))
-					tabsOrdenated.Add(ctn.TabIndex, ctn);
+				if(!tabsOrdered.ContainsKey(ctn.TabIndex))
+					tabsOrdered.Add(ctn.TabIndex, ctn);
 			}
 			
 			Control control;
-			foreach(KeyValuePair<int, Control> kvp in tabsOrdenated){
+			foreach(KeyValuePair<int, Control> kvp in tabsOrdered){
 				control = kvp.Value;
 				
 				try{
