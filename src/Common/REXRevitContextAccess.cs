@@ -41,14 +41,14 @@ namespace REX.Common
             if (Ev == REXAccess.REXAccessEvent.SaveJournalingData)
             {
                 string[] JMData = null;
-                string extensionName = "";
+                string suffix = "";
                 IDictionary<string, string> Journal = ContextAccessRef.CommandData().JournalData;
                 int i = 0;
                 // Example: when both REXJournalingModuleName and REXJournalingModuleName.1 exist,
                 // the new suffix is ".2".
-                while (Journal.ContainsKey("REXJournalingModuleName" + extensionName) || Journal.ContainsKey("REXJournalingModuleData" + extensionName))
+                while (Journal.ContainsKey("REXJournalingModuleName" + suffix) || Journal.ContainsKey("REXJournalingModuleData" + suffix))
                 {
-                    extensionName = "." + (++i).ToString();
+                    suffix = "." + (++i).ToString();
                 }
 
                 ContextAccessRef.ThisExtension.System.SaveToStringEx(ref JMData, REXSystem.DataOperationType.All, REXExtensionData.DataMode.ModeJournaling);
@@ -56,11 +56,11 @@ namespace REX.Common
                 {
                     // The name key is added only when there is data, so an empty save leaves no
                     // entries.
-                    Journal.Add("REXJournalingModuleName" + extensionName, ContextAccessRef.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
+                    Journal.Add("REXJournalingModuleName" + suffix, ContextAccessRef.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
                     i = 0;
                     foreach (string JMstr in JMData)
                     {
-                        Journal.Add("REXJournalingModuleData" + extensionName + (i == 0 ? "" : ("." + i.ToString())), JMstr);
+                        Journal.Add("REXJournalingModuleData" + suffix + (i == 0 ? "" : ("." + i.ToString())), JMstr);
                         i++;
                     }
                 }
@@ -85,10 +85,10 @@ namespace REX.Common
                             {
                                 // Takes the suffix from the part of the key after the first dot.
                                 String[] ary = key.Split('.');
-                                string extName = "";
+                                string suffix = "";
                                 if (ary.Length > 1)
                                 {
-                                    extName = "." + ary[1];
+                                    suffix = "." + ary[1];
                                 }
                                 k++;
                                 // Reads data parts in order until the first key that is missing
@@ -97,8 +97,8 @@ namespace REX.Common
                                 do
                                 {
                                     dataStr = null;
-                                    String journalKey = "REXJournalingModuleData" + extName + (i == 0 ? "" : ("." + i.ToString()));
-                                    if (Data.ContainsKey(journalKey) && (i == 0 || !Data.ContainsKey("REXJournalingModuleName" + extName + "." + i.ToString())))
+                                    String journalKey = "REXJournalingModuleData" + suffix + (i == 0 ? "" : ("." + i.ToString()));
+                                    if (Data.ContainsKey(journalKey) && (i == 0 || !Data.ContainsKey("REXJournalingModuleName" + suffix + "." + i.ToString())))
                                     {
                                         dataStr = Data[journalKey];
                                         if (!String.IsNullOrEmpty(dataStr))
