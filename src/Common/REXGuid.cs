@@ -10,9 +10,7 @@ namespace REX.Common
 
         public static Guid NewGuid()
         {
-            Guid guid = Guid.NewGuid();
-            Guid newGuid = NewGuid(guid);
-            return newGuid;
+            return NewGuid(Guid.NewGuid());
         }
 
         public static Guid NewGuid(Guid guid)

@@ -141,8 +141,7 @@ namespace REX.Common
       if (Res)
       {
         //Convert Data from binary to System string 
-        Base64Encoder encoder = new Base64Encoder(ms.ToArray());
-        char[] strAsChar = encoder.GetEncoded();
+        char[] strAsChar = new Base64Encoder(ms.ToArray()).GetEncoded();
 
         //Prepare string & split it in few parts, each of them has 2147483646 characters
         if (strAsChar.Length > 2147483646)
@@ -206,10 +205,9 @@ namespace REX.Common
       }
 
       //Load data
-      Base64Decoder decode = new Base64Decoder(charSaveStr.ToArray());
       // The decoded bytes must follow the layout the matching OnSave wrote, or OnLoad reads
       // misaligned values.
-      MemoryStream ms = new MemoryStream(decode.GetDecoded());
+      MemoryStream ms = new MemoryStream(new Base64Decoder(charSaveStr.ToArray()).GetDecoded());
       BinaryReader Data = new BinaryReader(ms);
 
       //Load data

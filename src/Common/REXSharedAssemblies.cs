@@ -19,9 +19,8 @@ namespace REX.Common
 		public static void Initialize()
 		{
 			// Attach event to current domain.
-			AppDomain Domain = AppDomain.CurrentDomain;
 			// Each call adds one more handler. Calling Initialize repeatedly attaches duplicates.
-			Domain.AssemblyResolve += new ResolveEventHandler(AssemblyResolve);
+			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolve);
 		}
 
 		public static Assembly REXAssemblyResolve(object sender, ResolveEventArgs args, string VersionName, Assembly ExecutingAssembly)
@@ -75,8 +74,7 @@ namespace REX.Common
 							try
 							{
 								// Load specified file, load dependent asseblies.
-								var assembly = Assembly.LoadFrom(StrFilePath);
-								return assembly;
+								return Assembly.LoadFrom(StrFilePath);
 							}
 							catch (Exception e)
 							{
