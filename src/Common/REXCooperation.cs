@@ -23,14 +23,14 @@ namespace REX.Common
                     {
                         if (subkey_name.IndexOf(VersionName) >= 0)
                         {
-                            using (RegistryKey subKey_defaultuser = reg_prop.OpenSubKey(subkey_name + "\\Directories"))
-                            if (subKey_defaultuser != null)
+                            using (RegistryKey subKey_directories = reg_prop.OpenSubKey(subkey_name + "\\Directories"))
+                            if (subKey_directories != null)
                             {
                                 try
                                 {
                                     // A value that is missing or not a string stops the search and
                                     // returns null.
-                                    return (string)subKey_defaultuser.GetValue("PATHBIN");
+                                    return (string)subKey_directories.GetValue("PATHBIN");
                                 }
                                 catch
                                 {
