@@ -666,14 +666,14 @@ namespace REX.Common.Revit.Parameters
 
 			try
 			{
-				// The user's shared parameters file name is saved before ReadParamaetersData
+				// The user's shared parameters file name is saved before ReadParametersData
 				// points Revit at the add-in's own file. Every return path below goes through
 				// EndSetup, which puts the saved name back. Returning without EndSetup would leave
 				// the add-in file assigned in the session.
 				OldParametersFileVal = RevitApp.SharedParametersFilename;
 
 				DefinitionFile DefFile = null;
-				if( !ReadParamaetersData( out DefFile ) )
+				if( !ReadParametersData( out DefFile ) )
 				{
 					EndSetup( );
 					return false;
@@ -1248,7 +1248,7 @@ namespace REX.Common.Revit.Parameters
 			return false;
 		}
 
-		private bool ReadParamaetersData( out DefinitionFile DefFile )
+		private bool ReadParametersData( out DefinitionFile DefFile )
 		{
 			DefFile = null;
 
