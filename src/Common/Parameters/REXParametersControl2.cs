@@ -581,7 +581,7 @@ namespace REX.Common.Parameters
             string value = id.ToString();
             SetValue(Element, REXParameter.ParameterType.Id, ref value);
 
-            value = REXConst.ENG_DedicatedVersionName + "." + 5.ToString();
+            value = REXConst.ENG_DedicatedVersionName + "." + VersionCurrent.ToString();
             SetValue(Element, REXParameter.ParameterType.Parameters, ref value);
 
             bool result = SetExtensions(Element, ref Extensions);
