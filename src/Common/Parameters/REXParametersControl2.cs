@@ -111,8 +111,7 @@ namespace REX.Common.Parameters
                     BinaryFormatter bf = new BinaryFormatter();
                     bf.Binder = new REXBlobBinder(GetType().Assembly);
                     ms.Seek(0, System.IO.SeekOrigin.Begin);
-                    object obj = bf.Deserialize(ms);
-                    return obj;
+                    return bf.Deserialize(ms);
                 }
                 else
                     return null;
@@ -596,8 +595,7 @@ namespace REX.Common.Parameters
 
         protected bool LoadFromElement(TElement Element, DataOperationType Operation, DataMode DataModeSet)
         {
-            bool result = LoadFromElement(Element, Operation, DataModeSet, false);
-            return result;
+            return LoadFromElement(Element, Operation, DataModeSet, false);
         }
 
         protected bool LoadFromElement(TElement Element, DataOperationType Operation, DataMode DataModeSet, bool Header)

@@ -392,9 +392,7 @@ namespace REX.Common.Revit.Storage
                     // Go to begin of memory stream.
                     mem.Seek(0, System.IO.SeekOrigin.Begin);
 
-                    object vals = formatter.Deserialize(mem);
-
-                    return vals;
+                    return formatter.Deserialize(mem);
                 }
             }
 
