@@ -165,7 +165,7 @@ namespace REX.Common.Revit.Parameters
         public void TestSaveLoad()
         {
             // Reads the active document's selection, so an open document with a UI is required.
-            ElementSet esel = (ElementSet)ThisExtension.Revit.UIApplication.ActiveUIDocument.Selection.Elements;
+            ElementSet esel = ThisExtension.Revit.UIApplication.ActiveUIDocument.Selection.Elements;
             foreach (Element el in esel)
             {
                 if (el != null)

@@ -314,7 +314,7 @@ namespace REX.Common.Revit.Storage
 
             if (ThisExtension == null) return false;
 
-            Autodesk.Revit.DB.Element projectInfoElement = ((Element)revitAppUI.ActiveUIDocument.Document.ProjectInformation);
+            Autodesk.Revit.DB.Element projectInfoElement = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
             return SaveToElement(projectInfoElement, operationType, REXExtensionData.DataMode.ModeProject);
         }
@@ -325,7 +325,7 @@ namespace REX.Common.Revit.Storage
 
             if (ThisExtension == null) return false;
 
-            Autodesk.Revit.DB.Element projectInfoElement = ((Autodesk.Revit.DB.Element)revitAppUI.ActiveUIDocument.Document.ProjectInformation);
+            Autodesk.Revit.DB.Element projectInfoElement = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
             return LoadFromElement(projectInfoElement, operationType, REXExtensionData.DataMode.ModeProject);
         }
@@ -336,7 +336,7 @@ namespace REX.Common.Revit.Storage
 
             if (ThisExtension == null) return false;
 
-            Autodesk.Revit.DB.Element projectInfoElement = ((Autodesk.Revit.DB.Element)revitAppUI.ActiveUIDocument.Document.ProjectInformation);
+            Autodesk.Revit.DB.Element projectInfoElement = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
             return RemoveFromElement(projectInfoElement);
         }

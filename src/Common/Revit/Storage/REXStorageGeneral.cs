@@ -208,7 +208,7 @@ namespace REX.Common.Revit.Storage
         {
             string extString = "";
 
-            Element Element = (Element)element;
+            Element Element = element;
             if (Element == null)
                 return extString; ;
 
