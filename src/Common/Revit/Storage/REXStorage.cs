@@ -472,9 +472,9 @@ namespace REX.Common.Revit.Storage
 
             if (!string.IsNullOrEmpty(extensionOptions_GUID))
             {
-                using (REXStorageExtensionHeader mainDataHeader = new REXStorageExtensionHeader(element, extensionOptions_GUID.ToString(), false, true)) { };
+                using (REXStorageExtensionHeader mainDataHeader = new REXStorageExtensionHeader(element, extensionOptions_GUID, false, true)) { };
 
-                using (REXStorageExtensionData data2 = new REXStorageExtensionData(element, extensionOptions_GUID.ToString()))
+                using (REXStorageExtensionData data2 = new REXStorageExtensionData(element, extensionOptions_GUID))
                 {
                     string[] strings = new string[] {data2.Buffer};
 

@@ -97,7 +97,7 @@ namespace REX.Common.Revit.Storage
                 if (element == null)
                     element = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
-                if (element.get_Parameter(new Guid(RExtensionsCommon.getREXParameters_Region_CommonId.ToString()))
+                if (element.get_Parameter(RExtensionsCommon.getREXParameters_Region_CommonId)
                                                                     == null) return false;
                 return true;
             }
