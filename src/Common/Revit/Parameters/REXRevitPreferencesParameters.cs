@@ -74,13 +74,13 @@ namespace REX.Common.Revit.Parameters
                 {
                     if (Strings[0] != null)
                     {
-                        String error_message = Strings[0];
+                        String xml = Strings[0];
                         // The same variable goes in as the data and comes back as whatever Load
                         // writes into it.
-                        this.preferencesRef.RegionalSettings.Load(ref error_message);
-                        if (!String.IsNullOrEmpty(error_message))
+                        this.preferencesRef.RegionalSettings.Load(ref xml);
+                        if (!String.IsNullOrEmpty(xml))
                         {
-                            Strings = new String[]{ error_message };
+                            Strings = new String[]{ xml };
                             return true;
                         }
 
