@@ -12,7 +12,7 @@ namespace REX.Common.Revit.Storage
 {
     public class REXStorage : REXExtensionObject, IREXStorage<Element>, IREXStorageGeneral<Element>
     {
-        private Common.Parameters.DelegateGetExtensionName extensionName = null;
+        private Common.Parameters.DelegateGetExtensionName getExtensionName = null;
        
         private Autodesk.Revit.ApplicationServices.Application revitApp = null;
         private Autodesk.Revit.UI.UIApplication revitAppUI = null;
@@ -76,7 +76,7 @@ namespace REX.Common.Revit.Storage
 
             generalStorage.Setup(revitApp);
 
-            extensionName = getExtensionName;
+            this.getExtensionName = getExtensionName;
 
 			if (generalStorage.ParametersExists(null))
             {
@@ -94,7 +94,7 @@ namespace REX.Common.Revit.Storage
 
             generalStorage.Setup(revitApp);
 
-            extensionName = getExtensionName;
+            this.getExtensionName = getExtensionName;
 
 			if (generalStorage.ParametersExists(null))
             {
@@ -144,7 +144,7 @@ namespace REX.Common.Revit.Storage
             // The development enviroment.
             if (ThisExtension != null)
             {
-                if (extensionName == null)
+                if (getExtensionName == null)
                 {
                     return ThisApplication.GetUniqueId().ToString();
                 }
@@ -152,14 +152,14 @@ namespace REX.Common.Revit.Storage
 
             if (element != null)
             {
-                if (extensionName != null)
+                if (getExtensionName != null)
                 {
                     using (REXStorageExtensions storageExt = new REXStorageExtensions(element))
                     {
                         string v = "";
 
                         // Exists on repository mapping.
-                        storageExt.Extensions.TryGetValue(extensionName(REXExtensionNameContext.DataSerialization), out v);
+                        storageExt.Extensions.TryGetValue(getExtensionName(REXExtensionNameContext.DataSerialization), out v);
 
                         if (!string.IsNullOrEmpty(v))
                         {
@@ -170,10 +170,10 @@ namespace REX.Common.Revit.Storage
             }
 
             // The client enviroment.
-            if (extensionName != null)
+            if (getExtensionName != null)
             {
                 // Trying recognize GUID from extension name requested.
-                string v = extensionName(REXExtensionNameContext.UniqueId);
+                string v = getExtensionName(REXExtensionNameContext.UniqueId);
 
                 if (!string.IsNullOrEmpty(v))
                 {
@@ -192,7 +192,7 @@ namespace REX.Common.Revit.Storage
             // The development enviroment.
             if (ThisExtension != null)
             {
-                if (extensionName == null)
+                if (getExtensionName == null)
                 {
                     return ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization);
                 }
@@ -200,9 +200,9 @@ namespace REX.Common.Revit.Storage
 
             if (element != null)
             {
-                if (extensionName != null)
+                if (getExtensionName != null)
                 {
-                    return extensionName(REXExtensionNameContext.DataSerialization);
+                    return getExtensionName(REXExtensionNameContext.DataSerialization);
                 }
             }
 
@@ -546,9 +546,9 @@ namespace REX.Common.Revit.Storage
             {
                 extensions.ReadOnly = false;
 
-                if (extensionName != null)
+                if (getExtensionName != null)
                 {
-                    string _extensionName = extensionName(REXExtensionNameContext.DataSerialization);
+                    string _extensionName = getExtensionName(REXExtensionNameContext.DataSerialization);
 
                     if (extensions.Extensions.ContainsKey(_extensionName))
                     {
