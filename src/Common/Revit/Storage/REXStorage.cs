@@ -220,17 +220,17 @@ namespace REX.Common.Revit.Storage
                 mainData.HostId = hostElement.Id.IntegerValue;
             }
 
-            string _extensionName = GetExtensionName(element);
+            string extensionName = GetExtensionName(element);
 
-            if (!string.IsNullOrEmpty(_extensionName))
+            if (!string.IsNullOrEmpty(extensionName))
             {
                 using (REXStorageExtensions storageExt = new REXStorageExtensions(element))
                 {
                     storageExt.ReadOnly = false;
 
-                    if (!storageExt.Extensions.ContainsKey(_extensionName))
+                    if (!storageExt.Extensions.ContainsKey(extensionName))
                     {
-                        storageExt.Extensions.Add(_extensionName, GetExtensionId(element)); // save serialized data mapped to extension
+                        storageExt.Extensions.Add(extensionName, GetExtensionId(element)); // save serialized data mapped to extension
                     }
                 }
             }
@@ -548,15 +548,15 @@ namespace REX.Common.Revit.Storage
 
                 if (getExtensionName != null)
                 {
-                    string _extensionName = getExtensionName(REXExtensionNameContext.DataSerialization);
+                    string extensionName = getExtensionName(REXExtensionNameContext.DataSerialization);
 
-                    if (extensions.Extensions.ContainsKey(_extensionName))
+                    if (extensions.Extensions.ContainsKey(extensionName))
                     {
-                        new REXStorageExtensionData(element, extensions.Extensions[_extensionName], true);
+                        new REXStorageExtensionData(element, extensions.Extensions[extensionName], true);
 
-                        new REXStorageExtensionHeader(element, extensions.Extensions[_extensionName], true, true);
+                        new REXStorageExtensionHeader(element, extensions.Extensions[extensionName], true, true);
 
-                        extensions.Extensions.Remove(_extensionName);
+                        extensions.Extensions.Remove(extensionName);
                     }
                 }
                 else
@@ -609,9 +609,9 @@ namespace REX.Common.Revit.Storage
                 return false;
             }
 
-            string _extensionName = GetExtensionName(element);
+            string extensionName = GetExtensionName(element);
 
-            if (string.IsNullOrEmpty(_extensionName))
+            if (string.IsNullOrEmpty(extensionName))
             {
                 return false;
             }
@@ -662,9 +662,9 @@ namespace REX.Common.Revit.Storage
                     {
                         extensions.ReadOnly = false;
 
-                        if (!extensions.Extensions.ContainsKey(_extensionName))
+                        if (!extensions.Extensions.ContainsKey(extensionName))
                         {
-                            extensions.Extensions.Add(_extensionName, extensionId); // save serialized data mapped to extension
+                            extensions.Extensions.Add(extensionName, extensionId); // save serialized data mapped to extension
                         }
                     }
 
@@ -736,9 +736,9 @@ namespace REX.Common.Revit.Storage
                 return false;
             }
 
-            string _extensionName = GetExtensionName(element);
+            string extensionName = GetExtensionName(element);
 
-            if (string.IsNullOrEmpty(_extensionName))
+            if (string.IsNullOrEmpty(extensionName))
             {
                 return false;
             }
