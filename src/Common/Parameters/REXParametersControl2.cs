@@ -576,8 +576,7 @@ namespace REX.Common.Parameters
                     return false;
             }
 
-            int id = GetElementId(Element);
-            string value = id.ToString();
+            string value = GetElementId(Element).ToString();
             SetValue(Element, REXParameter.ParameterType.Id, ref value);
 
             value = REXConst.ENG_DedicatedVersionName + "." + VersionCurrent.ToString();

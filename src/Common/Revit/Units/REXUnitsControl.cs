@@ -113,8 +113,7 @@ namespace REX.Common.Revit.Units
             if (e.Data.TryGetValue("Id", out obj))
             {
                 e.Data.Remove("Id");
-                string value = FOptions.Units.ToString();
-                e.Data.Add("Id", value);
+                e.Data.Add("Id", FOptions.Units.ToString());
                 e.Exponential = false;
             }
         }
