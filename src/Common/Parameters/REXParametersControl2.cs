@@ -111,8 +111,7 @@ namespace REX.Common.Parameters
                     BinaryFormatter bf = new BinaryFormatter();
                     bf.Binder = new REXBlobBinder(GetType().Assembly);
                     ms.Seek(0, System.IO.SeekOrigin.Begin);
-                    object obj = bf.Deserialize(ms);
-                    return obj;
+                    return bf.Deserialize(ms);
                 }
                 else
                     return null;
@@ -577,11 +576,10 @@ namespace REX.Common.Parameters
                     return false;
             }
 
-            int id = GetElementId(Element);
-            string value = id.ToString();
+            string value = GetElementId(Element).ToString();
             SetValue(Element, REXParameter.ParameterType.Id, ref value);
 
-            value = REXConst.ENG_DedicatedVersionName + "." + 5.ToString();
+            value = REXConst.ENG_DedicatedVersionName + "." + VersionCurrent.ToString();
             SetValue(Element, REXParameter.ParameterType.Parameters, ref value);
 
             bool result = SetExtensions(Element, ref Extensions);
@@ -596,8 +594,7 @@ namespace REX.Common.Parameters
 
         protected bool LoadFromElement(TElement Element, DataOperationType Operation, DataMode DataModeSet)
         {
-            bool result = LoadFromElement(Element, Operation, DataModeSet, false);
-            return result;
+            return LoadFromElement(Element, Operation, DataModeSet, false);
         }
 
         protected bool LoadFromElement(TElement Element, DataOperationType Operation, DataMode DataModeSet, bool Header)

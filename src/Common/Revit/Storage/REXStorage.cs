@@ -12,7 +12,7 @@ namespace REX.Common.Revit.Storage
 {
     public class REXStorage : REXExtensionObject, IREXStorage<Element>, IREXStorageGeneral<Element>
     {
-        private Common.Parameters.DelegateGetExtensionName extensionName = null;
+        private Common.Parameters.DelegateGetExtensionName getExtensionName = null;
        
         private Autodesk.Revit.ApplicationServices.Application revitApp = null;
         private Autodesk.Revit.UI.UIApplication revitAppUI = null;
@@ -76,7 +76,7 @@ namespace REX.Common.Revit.Storage
 
             generalStorage.Setup(revitApp);
 
-            extensionName = getExtensionName;
+            this.getExtensionName = getExtensionName;
 
 			if (generalStorage.ParametersExists(null))
             {
@@ -94,7 +94,7 @@ namespace REX.Common.Revit.Storage
 
             generalStorage.Setup(revitApp);
 
-            extensionName = getExtensionName;
+            this.getExtensionName = getExtensionName;
 
 			if (generalStorage.ParametersExists(null))
             {
@@ -144,7 +144,7 @@ namespace REX.Common.Revit.Storage
             // The development enviroment.
             if (ThisExtension != null)
             {
-                if (extensionName == null)
+                if (getExtensionName == null)
                 {
                     return ThisApplication.GetUniqueId().ToString();
                 }
@@ -152,14 +152,14 @@ namespace REX.Common.Revit.Storage
 
             if (element != null)
             {
-                if (extensionName != null)
+                if (getExtensionName != null)
                 {
                     using (REXStorageExtensions storageExt = new REXStorageExtensions(element))
                     {
                         string v = "";
 
                         // Exists on repository mapping.
-                        storageExt.Extensions.TryGetValue(extensionName(REXExtensionNameContext.DataSerialization), out v);
+                        storageExt.Extensions.TryGetValue(getExtensionName(REXExtensionNameContext.DataSerialization), out v);
 
                         if (!string.IsNullOrEmpty(v))
                         {
@@ -170,10 +170,10 @@ namespace REX.Common.Revit.Storage
             }
 
             // The client enviroment.
-            if (extensionName != null)
+            if (getExtensionName != null)
             {
                 // Trying recognize GUID from extension name requested.
-                string v = extensionName(REXExtensionNameContext.UniqueId);
+                string v = getExtensionName(REXExtensionNameContext.UniqueId);
 
                 if (!string.IsNullOrEmpty(v))
                 {
@@ -192,7 +192,7 @@ namespace REX.Common.Revit.Storage
             // The development enviroment.
             if (ThisExtension != null)
             {
-                if (extensionName == null)
+                if (getExtensionName == null)
                 {
                     return ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization);
                 }
@@ -200,9 +200,9 @@ namespace REX.Common.Revit.Storage
 
             if (element != null)
             {
-                if (extensionName != null)
+                if (getExtensionName != null)
                 {
-                    return extensionName(REXExtensionNameContext.DataSerialization);
+                    return getExtensionName(REXExtensionNameContext.DataSerialization);
                 }
             }
 
@@ -220,17 +220,17 @@ namespace REX.Common.Revit.Storage
                 mainData.HostId = hostElement.Id.IntegerValue;
             }
 
-            string _extensionName = GetExtensionName(element);
+            string extensionName = GetExtensionName(element);
 
-            if (!string.IsNullOrEmpty(_extensionName))
+            if (!string.IsNullOrEmpty(extensionName))
             {
                 using (REXStorageExtensions storageExt = new REXStorageExtensions(element))
                 {
                     storageExt.ReadOnly = false;
 
-                    if (!storageExt.Extensions.ContainsKey(_extensionName))
+                    if (!storageExt.Extensions.ContainsKey(extensionName))
                     {
-                        storageExt.Extensions.Add(_extensionName, GetExtensionId(element)); // save serialized data mapped to extension
+                        storageExt.Extensions.Add(extensionName, GetExtensionId(element)); // save serialized data mapped to extension
                     }
                 }
             }
@@ -314,7 +314,7 @@ namespace REX.Common.Revit.Storage
 
             if (ThisExtension == null) return false;
 
-            Autodesk.Revit.DB.Element projectInfoElement = ((Element)revitAppUI.ActiveUIDocument.Document.ProjectInformation);
+            Autodesk.Revit.DB.Element projectInfoElement = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
             return SaveToElement(projectInfoElement, operationType, REXExtensionData.DataMode.ModeProject);
         }
@@ -325,7 +325,7 @@ namespace REX.Common.Revit.Storage
 
             if (ThisExtension == null) return false;
 
-            Autodesk.Revit.DB.Element projectInfoElement = ((Autodesk.Revit.DB.Element)revitAppUI.ActiveUIDocument.Document.ProjectInformation);
+            Autodesk.Revit.DB.Element projectInfoElement = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
             return LoadFromElement(projectInfoElement, operationType, REXExtensionData.DataMode.ModeProject);
         }
@@ -336,7 +336,7 @@ namespace REX.Common.Revit.Storage
 
             if (ThisExtension == null) return false;
 
-            Autodesk.Revit.DB.Element projectInfoElement = ((Autodesk.Revit.DB.Element)revitAppUI.ActiveUIDocument.Document.ProjectInformation);
+            Autodesk.Revit.DB.Element projectInfoElement = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
             return RemoveFromElement(projectInfoElement);
         }
@@ -392,9 +392,7 @@ namespace REX.Common.Revit.Storage
                     // Go to begin of memory stream.
                     mem.Seek(0, System.IO.SeekOrigin.Begin);
 
-                    object vals = formatter.Deserialize(mem);
-
-                    return vals;
+                    return formatter.Deserialize(mem);
                 }
             }
 
@@ -474,9 +472,9 @@ namespace REX.Common.Revit.Storage
 
             if (!string.IsNullOrEmpty(extensionOptions_GUID))
             {
-                using (REXStorageExtensionHeader mainDataHeader = new REXStorageExtensionHeader(element, extensionOptions_GUID.ToString(), false, true)) { };
+                using (REXStorageExtensionHeader mainDataHeader = new REXStorageExtensionHeader(element, extensionOptions_GUID, false, true)) { };
 
-                using (REXStorageExtensionData data2 = new REXStorageExtensionData(element, extensionOptions_GUID.ToString()))
+                using (REXStorageExtensionData data2 = new REXStorageExtensionData(element, extensionOptions_GUID))
                 {
                     string[] strings = new string[] {data2.Buffer};
 
@@ -548,17 +546,17 @@ namespace REX.Common.Revit.Storage
             {
                 extensions.ReadOnly = false;
 
-                if (extensionName != null)
+                if (getExtensionName != null)
                 {
-                    string _extensionName = extensionName(REXExtensionNameContext.DataSerialization);
+                    string extensionName = getExtensionName(REXExtensionNameContext.DataSerialization);
 
-                    if (extensions.Extensions.ContainsKey(_extensionName))
+                    if (extensions.Extensions.ContainsKey(extensionName))
                     {
-                        new REXStorageExtensionData(element, extensions.Extensions[_extensionName], true);
+                        new REXStorageExtensionData(element, extensions.Extensions[extensionName], true);
 
-                        new REXStorageExtensionHeader(element, extensions.Extensions[_extensionName], true, true);
+                        new REXStorageExtensionHeader(element, extensions.Extensions[extensionName], true, true);
 
-                        extensions.Extensions.Remove(_extensionName);
+                        extensions.Extensions.Remove(extensionName);
                     }
                 }
                 else
@@ -611,9 +609,9 @@ namespace REX.Common.Revit.Storage
                 return false;
             }
 
-            string _extensionName = GetExtensionName(element);
+            string extensionName = GetExtensionName(element);
 
-            if (string.IsNullOrEmpty(_extensionName))
+            if (string.IsNullOrEmpty(extensionName))
             {
                 return false;
             }
@@ -664,9 +662,9 @@ namespace REX.Common.Revit.Storage
                     {
                         extensions.ReadOnly = false;
 
-                        if (!extensions.Extensions.ContainsKey(_extensionName))
+                        if (!extensions.Extensions.ContainsKey(extensionName))
                         {
-                            extensions.Extensions.Add(_extensionName, extensionId); // save serialized data mapped to extension
+                            extensions.Extensions.Add(extensionName, extensionId); // save serialized data mapped to extension
                         }
                     }
 
@@ -738,9 +736,9 @@ namespace REX.Common.Revit.Storage
                 return false;
             }
 
-            string _extensionName = GetExtensionName(element);
+            string extensionName = GetExtensionName(element);
 
-            if (string.IsNullOrEmpty(_extensionName))
+            if (string.IsNullOrEmpty(extensionName))
             {
                 return false;
             }

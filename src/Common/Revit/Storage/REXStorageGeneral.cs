@@ -97,7 +97,7 @@ namespace REX.Common.Revit.Storage
                 if (element == null)
                     element = revitAppUI.ActiveUIDocument.Document.ProjectInformation;
 
-                if (element.get_Parameter(new Guid(RExtensionsCommon.getREXParameters_Region_CommonId.ToString()))
+                if (element.get_Parameter(RExtensionsCommon.getREXParameters_Region_CommonId)
                                                                     == null) return false;
                 return true;
             }
@@ -208,7 +208,7 @@ namespace REX.Common.Revit.Storage
         {
             string extString = "";
 
-            Element Element = (Element)element;
+            Element Element = element;
             if (Element == null)
                 return extString; ;
 
