@@ -318,12 +318,12 @@ namespace REX.Common
 			try
 			{
 				bool Ok;
-				IFormatter Formater;
+				IFormatter Formatter;
 				Stream TestStream;
 				Ok =this.OnSave(ref Data);
-				Formater = new BinaryFormatter();
+				Formatter = new BinaryFormatter();
 				TestStream = new MemoryStream();
-				Ok &= this.OnSave(ref TestStream,ref Formater);
+				Ok &= this.OnSave(ref TestStream,ref Formatter);
 				Data.Write((long)TestStream.Length);
 				if(TestStream.Length>0)
 					Data.Write(((MemoryStream)TestStream).GetBuffer(),0,(int)TestStream.Length);
@@ -353,7 +353,7 @@ namespace REX.Common
 			{
 				bool Ok;
 				long Length;
-				IFormatter Formater;
+				IFormatter Formatter;
 				Stream TestStream;
 				byte[] Buffer;
 
@@ -364,10 +364,10 @@ namespace REX.Common
 					if (Length > 0)
 					{
 						Buffer = Data.ReadBytes((int)Length);
-						Formater = new BinaryFormatter();
-						Formater.Binder = new Parameters.REXBlobBinder(this.GetType().Assembly);
+						Formatter = new BinaryFormatter();
+						Formatter.Binder = new Parameters.REXBlobBinder(this.GetType().Assembly);
 						TestStream = new MemoryStream(Buffer, 0, (int)Length);
-						Ok &= this.OnLoad(ref TestStream, ref Formater);
+						Ok &= this.OnLoad(ref TestStream, ref Formatter);
 					}
 				}
 				this.Mode = DataMode.ModeNone;
