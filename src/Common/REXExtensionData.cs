@@ -249,7 +249,7 @@ namespace REX.Common
 				return false;
 			}
 		}
-		private String S(string s)
+		private String EmptyIfNull(string s)
 		{
 			if (!string.IsNullOrEmpty(s))
 				return s;
@@ -272,16 +272,16 @@ namespace REX.Common
             header.DateTimeCreation = DateTimeCreation.ToUniversalTime().ToOADate();
             header.InternalVersion = (int)InternalVersionCurrent;
             header.InterfaceType = (int)this.ThisContext.Product.Type;
-            header.Name = S(this.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
-            header.Guid = S(this.ThisApplication.GetUniqueId().ToString());
-            header.RunContext = S(this.ThisExtension.ExtensionContext.Control.RunContext);
+            header.Name = EmptyIfNull(this.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
+            header.Guid = EmptyIfNull(this.ThisApplication.GetUniqueId().ToString());
+            header.RunContext = EmptyIfNull(this.ThisExtension.ExtensionContext.Control.RunContext);
             header.StandardRunContext = (int)this.ThisExtension.ExtensionContext.Control.StandardRunContext;
             header.IsRegionalSettings = this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport;
             if (this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport)
             {
                 string s = "";
                 ((Autodesk.REX.Framework.IREXRegionalSettings)this.ThisExtension.System.RegionalSettings.RegionalSettingsBase).Save(ref s);
-                header.RegionalSettingsXML = S(s);
+                header.RegionalSettingsXML = EmptyIfNull(s);
             }
 
 
