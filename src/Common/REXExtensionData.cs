@@ -224,7 +224,7 @@ namespace REX.Common
 					Data.Write((Int32)this.ThisContext.Product.Type);
 
 					Data.Write((Int32)this.ThisExtension.ExtensionContext.Control.StandardRunContext);
-					Data.Write((string)this.ThisExtension.ExtensionContext.Control.RunContext);
+					Data.Write(this.ThisExtension.ExtensionContext.Control.RunContext);
 
 					Data.Write(this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport);
 					if (this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport)
@@ -324,7 +324,7 @@ namespace REX.Common
 				Formatter = new BinaryFormatter();
 				TestStream = new MemoryStream();
 				Ok &= this.OnSave(ref TestStream,ref Formatter);
-				Data.Write((long)TestStream.Length);
+				Data.Write(TestStream.Length);
 				if(TestStream.Length>0)
 					Data.Write(((MemoryStream)TestStream).GetBuffer(),0,(int)TestStream.Length);
 				this.Mode = DataMode.ModeNone;
