@@ -809,11 +809,7 @@ namespace REX.Common
                 }
                 else
                 {
-                    Control FormControl = null;
-
-                    FormControl = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
-
-                    return FormControl;
+                    return Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
                 }
 
             }
