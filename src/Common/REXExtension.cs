@@ -206,9 +206,9 @@ namespace REX.Common
             // Report
             if (ThisContext.Control.Mode == REXMode.Library)
             {
-                // This sets bit 32 in Layout.ConstOptions in library mode, in addition to any
-                // options already set.
-                Layout.ConstOptions |= 32L;
+                // This sets the Status option in Layout.ConstOptions in library mode, in addition
+                // to any options already set.
+                Layout.ConstOptions |= (long)REXUI.SetupOptions.Status;
 
                 // Status for external module
                 System.SystemBase.Tools.Progress.ConnectExternal(UI.GetStatusProgress(), UI.GetStatusHeaderLabel(), UI.GetStatusLabel());
