@@ -305,14 +305,14 @@ namespace REX.Common
                 // When it is 1, every event-log entry also opens the log dialog.
                 if (REXEnvironment.Current != null)
                 {
-                    Object @ob = REXEnvironment.Current.GetRegistryData("MonitorAllExceptions");
-                    if (@ob == null)
+                    Object regData = REXEnvironment.Current.GetRegistryData("MonitorAllExceptions");
+                    if (regData == null)
                     {
                         REXEnvironment.Current.SetRegistryData("MonitorAllExceptions", 0);
                     }
-                    else if (@ob is Int32)
+                    else if (regData is Int32)
                     {
-                        monitor = (Int32)@ob == 1;
+                        monitor = (Int32)regData == 1;
                     }
                 }
 
