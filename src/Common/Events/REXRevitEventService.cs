@@ -11,7 +11,7 @@ namespace REX.Common.Events.Revit
     public class REXRevitEventService : REXEventService
     {
         private UIApplication UIApp;
-        private bool Preferences;
+        private bool PreferencesAttached;
 
         public REXRevitEventService(UIApplication application, REXExtension extension)
             : base(extension)
@@ -24,17 +24,17 @@ namespace REX.Common.Events.Revit
             if (eventType != REXEventType.REXEvent_Preferences)
                 return false;
 
-            if (!Preferences)
+            if (!PreferencesAttached)
                 UIApp.Application.DocumentChanged += OnDocumentChanged;
-            Preferences = true;
+            PreferencesAttached = true;
             return true;
         }
 
         public void Detach()
         {
-            if (Preferences)
+            if (PreferencesAttached)
                 UIApp.Application.DocumentChanged -= OnDocumentChanged;
-            Preferences = false;
+            PreferencesAttached = false;
         }
 
         private void OnDocumentChanged(object sender, DocumentChangedEventArgs e)
