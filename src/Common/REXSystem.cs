@@ -854,8 +854,7 @@ namespace REX.Common
             // This reverses the splitting done in SaveToString.
             for (i = 0; i < FromString.Length; i++)
             {
-                List<char> tmpArray2 = new List<char>(FromString[i]);
-                tmpArray.AddRange(tmpArray2);
+                tmpArray.AddRange(new List<char>(FromString[i]));
             }
 
             Base64Decoder Decoder = new Base64Decoder(tmpArray.ToArray());
@@ -901,8 +900,7 @@ namespace REX.Common
 
             for (i = 0; i < FromString.Length; i++)
             {
-                List<char> tmpArray2 = new List<char>(FromString[i]);
-                tmpArray.AddRange(tmpArray2);
+                tmpArray.AddRange(new List<char>(FromString[i]));
             }
 
             Base64Decoder Decoder = new Base64Decoder(tmpArray.ToArray());
