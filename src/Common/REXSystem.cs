@@ -1081,10 +1081,10 @@ namespace REX.Common
                 return;
             }
 
-            string Temp = ThisExtension.OnGetText("REX_ModuleDescription");
-            if (Temp == "" || Temp == null)
+            string Description = ThisExtension.OnGetText("REX_ModuleDescription");
+            if (Description == "" || Description == null)
             {
-                Temp = ThisExtension.OnGetExtensionName(REXExtensionNameContext.About);
+                Description = ThisExtension.OnGetExtensionName(REXExtensionNameContext.About);
             }
 
             string Level = ThisExtension.System.Level.ToString();
@@ -1103,7 +1103,7 @@ namespace REX.Common
             Param = Param + "\t" + Level;
 
             // Description
-            Param = Param + "\t" + Temp;
+            Param = Param + "\t" + Description;
 
             // Version Nummer
             Param = Param + "\t" + REXVersionSupport.GetAssemblyVersion(ThisExtension.GetType());
