@@ -224,7 +224,7 @@ namespace REX.Common
 					Data.Write((Int32)this.ThisContext.Product.Type);
 
 					Data.Write((Int32)this.ThisExtension.ExtensionContext.Control.StandardRunContext);
-					Data.Write((string)this.ThisExtension.ExtensionContext.Control.RunContext);
+					Data.Write(this.ThisExtension.ExtensionContext.Control.RunContext);
 
 					Data.Write(this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport);
 					if (this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport)
@@ -249,7 +249,7 @@ namespace REX.Common
 				return false;
 			}
 		}
-		private String S(string s)
+		private String EmptyIfNull(string s)
 		{
 			if (!string.IsNullOrEmpty(s))
 				return s;
@@ -272,16 +272,16 @@ namespace REX.Common
             header.DateTimeCreation = DateTimeCreation.ToUniversalTime().ToOADate();
             header.InternalVersion = (int)InternalVersionCurrent;
             header.InterfaceType = (int)this.ThisContext.Product.Type;
-            header.Name = S(this.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
-            header.Guid = S(this.ThisApplication.GetUniqueId().ToString());
-            header.RunContext = S(this.ThisExtension.ExtensionContext.Control.RunContext);
+            header.Name = EmptyIfNull(this.ThisExtension.OnGetExtensionName(REXExtensionNameContext.DataSerialization));
+            header.Guid = EmptyIfNull(this.ThisApplication.GetUniqueId().ToString());
+            header.RunContext = EmptyIfNull(this.ThisExtension.ExtensionContext.Control.RunContext);
             header.StandardRunContext = (int)this.ThisExtension.ExtensionContext.Control.StandardRunContext;
             header.IsRegionalSettings = this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport;
             if (this.ThisExtension.ExtensionContext.Control.RegionalSettingsSupport)
             {
                 string s = "";
                 ((Autodesk.REX.Framework.IREXRegionalSettings)this.ThisExtension.System.RegionalSettings.RegionalSettingsBase).Save(ref s);
-                header.RegionalSettingsXML = S(s);
+                header.RegionalSettingsXML = EmptyIfNull(s);
             }
 
 
@@ -318,13 +318,13 @@ namespace REX.Common
 			try
 			{
 				bool Ok;
-				IFormatter Formater;
+				IFormatter Formatter;
 				Stream TestStream;
 				Ok =this.OnSave(ref Data);
-				Formater = new BinaryFormatter();
+				Formatter = new BinaryFormatter();
 				TestStream = new MemoryStream();
-				Ok &= this.OnSave(ref TestStream,ref Formater);
-				Data.Write((long)TestStream.Length);
+				Ok &= this.OnSave(ref TestStream,ref Formatter);
+				Data.Write(TestStream.Length);
 				if(TestStream.Length>0)
 					Data.Write(((MemoryStream)TestStream).GetBuffer(),0,(int)TestStream.Length);
 				this.Mode = DataMode.ModeNone;
@@ -353,7 +353,7 @@ namespace REX.Common
 			{
 				bool Ok;
 				long Length;
-				IFormatter Formater;
+				IFormatter Formatter;
 				Stream TestStream;
 				byte[] Buffer;
 
@@ -364,10 +364,10 @@ namespace REX.Common
 					if (Length > 0)
 					{
 						Buffer = Data.ReadBytes((int)Length);
-						Formater = new BinaryFormatter();
-						Formater.Binder = new Parameters.REXBlobBinder(this.GetType().Assembly);
+						Formatter = new BinaryFormatter();
+						Formatter.Binder = new Parameters.REXBlobBinder(this.GetType().Assembly);
 						TestStream = new MemoryStream(Buffer, 0, (int)Length);
-						Ok &= this.OnLoad(ref TestStream, ref Formater);
+						Ok &= this.OnLoad(ref TestStream, ref Formatter);
 					}
 				}
 				this.Mode = DataMode.ModeNone;

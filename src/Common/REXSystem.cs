@@ -854,8 +854,7 @@ namespace REX.Common
             // This reverses the splitting done in SaveToString.
             for (i = 0; i < FromString.Length; i++)
             {
-                List<char> tmpArray2 = new List<char>(FromString[i]);
-                tmpArray.AddRange(tmpArray2);
+                tmpArray.AddRange(new List<char>(FromString[i]));
             }
 
             Base64Decoder Decoder = new Base64Decoder(tmpArray.ToArray());
@@ -901,8 +900,7 @@ namespace REX.Common
 
             for (i = 0; i < FromString.Length; i++)
             {
-                List<char> tmpArray2 = new List<char>(FromString[i]);
-                tmpArray.AddRange(tmpArray2);
+                tmpArray.AddRange(new List<char>(FromString[i]));
             }
 
             Base64Decoder Decoder = new Base64Decoder(tmpArray.ToArray());
@@ -1083,10 +1081,10 @@ namespace REX.Common
                 return;
             }
 
-            string Temp = ThisExtension.OnGetText("REX_ModuleDescription");
-            if (Temp == "" || Temp == null)
+            string Description = ThisExtension.OnGetText("REX_ModuleDescription");
+            if (Description == "" || Description == null)
             {
-                Temp = ThisExtension.OnGetExtensionName(REXExtensionNameContext.About);
+                Description = ThisExtension.OnGetExtensionName(REXExtensionNameContext.About);
             }
 
             string Level = ThisExtension.System.Level.ToString();
@@ -1105,7 +1103,7 @@ namespace REX.Common
             Param = Param + "\t" + Level;
 
             // Description
-            Param = Param + "\t" + Temp;
+            Param = Param + "\t" + Description;
 
             // Version Nummer
             Param = Param + "\t" + REXVersionSupport.GetAssemblyVersion(ThisExtension.GetType());
