@@ -312,7 +312,7 @@ namespace REX.Common
 				else
 				{
 					// Older engines give the language as a numeric id, not a culture name.
-					AResourcesControlCultureManager.Get(ThisContext.Control.Language);
+					AResourcesControlCultureManager.Get((long)ThisContext.Control.Language);
 				}
 
 				// Temporary code part is valid for REX HTML version older than 2012 service pack 7 and older than 2013.
