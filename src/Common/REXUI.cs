@@ -140,7 +140,7 @@ namespace REX.Common
 		private bool SetupControlFirst = true;
 		private int SetupControlLastTabCounter = -1;
 		private long SetupControlLastTabOptions = 0;
-		private string LastLeyoutItemName = "";
+		private string LastLayoutItemName = "";
 
 		public PictureBox GetLogo()
 		{
@@ -434,7 +434,7 @@ namespace REX.Common
 			}
 			// A repeated call for the same layout item is skipped. An empty name never counts as a
 			// match.
-			if ( (LayoutItem != null) && (LastLeyoutItemName == LayoutItem.Name) && (LastLeyoutItemName != "") )
+			if ( (LayoutItem != null) && (LastLayoutItemName == LayoutItem.Name) && (LastLayoutItemName != "") )
 			{
 				return;
 			}
@@ -926,7 +926,7 @@ namespace REX.Common
 			SetupControlLastTabCounter = TabCounter;
 			if (LayoutItem != null)
             {
-                LastLeyoutItemName = LayoutItem.Name;
+                LastLayoutItemName = LayoutItem.Name;
             }
 			SetupControlLastTabOptions = TabOptions;
 		}
