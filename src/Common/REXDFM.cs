@@ -376,7 +376,7 @@ namespace REX.Common
 
             // The unit name and power are parsed from the control's Tag; a null Tag gives unit ""
             // and power 1.
-            GetUnitandPowerformString(myUnitObject.Tag, out unitTypeStr, out power);
+            GetUnitAndPowerFromString(myUnitObject.Tag, out unitTypeStr, out power);
             return AddUnitObject(myUnitObject, nameUnitObject, unitTypeStr, power);
         }
 
@@ -391,7 +391,7 @@ namespace REX.Common
             int power;
             string unitTypeStr;
 
-            GetUnitandPowerformString(myUnitObject.Tag, out unitTypeStr, out power);
+            GetUnitAndPowerFromString(myUnitObject.Tag, out unitTypeStr, out power);
             return AddUnitObject(myUnitObject, nameUnitObject, unitTypeStr, power, displayUnitDef);
         }
 
@@ -1929,7 +1929,7 @@ namespace REX.Common
         /// <param name="str">Attached control subgroup contents of object.</param>
         /// <param name="unit">Return to the actual attached control subgroup of object unit type.</param>
         /// <param name="power">Return to the actual attached control subgroup the object's power.</param>
-        private void GetUnitandPowerformString(object str, out string unit, out int power)
+        private void GetUnitAndPowerFromString(object str, out string unit, out int power)
         {
             int i = 0;
             unit = "";
