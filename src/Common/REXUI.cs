@@ -362,7 +362,7 @@ namespace REX.Common
 		{
 			if ( this.HideCommands.Count > 0 )
 			{
-				MenuStrip ms = (MenuStrip)this.GetMenu();
+				MenuStrip ms = this.GetMenu();
 				if ( ms == null )
 				{
 					return;
@@ -723,8 +723,8 @@ namespace REX.Common
 			// dialog is hidden.
 			if ((Options & (int)SetupOptions.TabDialog) != 0)
 			{
-				TabPage WTab = (TabPage)GetControl((Control)WTabControl,NameTabDialog);
-				Control WTabContainer = (WTab != null) ? (Control)WTab : WMainPanel;
+				TabPage WTab = (TabPage)GetControl(WTabControl,NameTabDialog);
+				Control WTabContainer = (WTab != null) ? WTab : WMainPanel;
 				SetControl(WTabContainer,WDialogContainer);
 			}
 			else if ( (Options & (int)SetupOptions.DialogBottom) != 0)
@@ -737,7 +737,7 @@ namespace REX.Common
 			}
 			if ((Options & (int)SetupOptions.TabView) != 0)
 			{
-				TabPage WTab = (TabPage)GetControl((Control)WTabControl,NameTabView);
+				TabPage WTab = (TabPage)GetControl(WTabControl,NameTabView);
 				if (WTab != null)
 				{
 					SetControl(WTab,WViewContainer);
@@ -753,7 +753,7 @@ namespace REX.Common
 			}
 			if ((Options & (int)SetupOptions.TabNote) != 0)
 			{
-				TabPage WTab = (TabPage)GetControl((Control)WTabControl,NameTabNote);
+				TabPage WTab = (TabPage)GetControl(WTabControl,NameTabNote);
 				if (WTab != null)
 				{
 					SetControl(WTab,WNoteContainer);
@@ -845,7 +845,7 @@ namespace REX.Common
 			// made visible again unless hidden, and drop-down children are enabled unless listed.
 			if ((LayoutItem != null) && (LayoutItem.DisableCommands != null))
 			{
-				MenuStrip ms2 = (MenuStrip)this.GetMenu();
+				MenuStrip ms2 = this.GetMenu();
 				foreach( ToolStripItem itm in ms2.Items )
 				{
 					bool enabled = true;
@@ -1185,7 +1185,7 @@ namespace REX.Common
 			Control[] Controls = FormRef.Controls.Find(NameMainPanel,true);
 			if (Controls != null && Controls.GetLength(0) > 0)
 			{
-				return (Control)Controls[0];
+				return Controls[0];
 			}
 			return null;
 		}
@@ -1204,14 +1204,14 @@ namespace REX.Common
 				Control[] Controls= Ctrl.Controls.Find(Name,true);
 				if (Controls.GetLength(0) > 0)
 				{
-					return (Control)Controls[0];
+					return Controls[0];
 				}			
 			}
 			else
 			{
 				if (Ctrl.Controls.Count > 0)
 				{
-					return (Control)Ctrl.Controls[0];
+					return Ctrl.Controls[0];
 				}
 			}
 			return null;
@@ -1224,14 +1224,14 @@ namespace REX.Common
 				Control[] Controls= Frm.Controls.Find(Name,true);
 				if (Controls.GetLength(0) > 0)
 				{
-					return (Control)Controls[0];
+					return Controls[0];
 				}			
 			}
 			else
 			{
 				if (Frm.Controls.Count > 0)
 				{
-					return (Control)Frm.Controls[0];
+					return Frm.Controls[0];
 				}
 			}
 			return null;
