@@ -1008,8 +1008,7 @@ namespace REX.Common
 
 		public REX.Controls.Forms.CREXToolbox.HostToolbox GetToolbox()
         {
-            Control ctrl = this.GetControl( NameToolbox );
-			return (REX.Controls.Forms.CREXToolbox.HostToolbox)ctrl;
+			return (REX.Controls.Forms.CREXToolbox.HostToolbox)this.GetControl( NameToolbox );
         }
 
 		private REXExtensionControl ControlRef;
@@ -1062,15 +1061,13 @@ namespace REX.Common
 		public Control GetDialog()
 		{
 			Control WDialogContainer = GetControl(NameDialog);
-			Control WDialog = GetControl(WDialogContainer,"");
-			return WDialog;
+			return GetControl(WDialogContainer,"");
 		}
 
 		public Control GetNote()
 		{
 			Control WNoteContainer = GetControl(NameNote);
-			Control WNote = GetControl(WNoteContainer,"");
-			return WNote;
+			return GetControl(WNoteContainer,"");
 		}
 
         public WebBrowser GetNoteWebBrowser()
@@ -1118,8 +1115,7 @@ namespace REX.Common
 		public Control GetViewer()
 		{
 			Panel WViewContainer = (Panel)GetControl(NameView);
-			Control WViewer = GetControl(WViewContainer,"");
-			return WViewer;
+			return GetControl(WViewContainer,"");
 		}
 
         public MenuStrip GetMenu()
