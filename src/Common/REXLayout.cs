@@ -485,7 +485,7 @@ namespace REX.Common
 						{
 							// The item's own flags are always combined with ConstOptions before
 							// the panel is set up.
-							UIRef.SetupControl((long)LI.Options | ConstOptions,LI);
+							UIRef.SetupControl(LI.Options | ConstOptions,LI);
 						}
 					}
 				}
@@ -605,8 +605,7 @@ namespace REX.Common
 		}
 		public REXLayoutItem GetLayoutItem(REXCRexToolbox.Toolbox.Item TBI)
 		{
-			REXLayoutItem LI=(REXLayoutItem)TBI.Tag;
-			return LI;
+			return (REXLayoutItem)TBI.Tag;
 		}
 		public void Select(REXCRexToolbox.Toolbox.Item TBI)
 		{
@@ -746,7 +745,7 @@ namespace REX.Common
 			long RemOptions=ConstOptions;
 			for (int i=0;i<Count;i++)
 			{
-				REXLayoutItem LI=(REXLayoutItem)LayoutItems[i];
+				REXLayoutItem LI=LayoutItems[i];
 				RemOptions |= LI.Options;
 			}
 			return RemOptions;
