@@ -500,7 +500,7 @@ namespace REX.Common
 				
 				// The form is resized only when bit 65536 appears in the union of ConstOptions and
 				// all item flags.
-				if((AllOptions & 65536L)!=0)
+				if((AllOptions & (long)REXUI.SetupOptions.AutoSizeForm)!=0)
 				{
 					UIRef.SetFormSize(AllControlsSize,AllBottomControlsSize,AllOptions);
 				}
@@ -537,12 +537,12 @@ namespace REX.Common
 					Control[] Ctrls=new Control[2];
 
 					//1 - Control (dialog) on right side
-					if((SumOptions & 16L)==0)
+					if((SumOptions & (long)REXUI.SetupOptions.DialogBottom)==0)
 					{
 						Ctrls[0]=LI.Dialog;
 					}
-					else if((LI.Options & 16L)!=0 ||
-							(SumOptions & 16L)!=0)
+					else if((LI.Options & (long)REXUI.SetupOptions.DialogBottom)!=0 ||
+							(SumOptions & (long)REXUI.SetupOptions.DialogBottom)!=0)
 					{
 						if(LI.Dialog!=null)
 						{
