@@ -115,20 +115,20 @@ namespace REX.Common
         {
 	        REXEnvironment env = new REXEnvironment(REXConst.ENG_DedicatedVersionName);
 	
-	        string s_ldedicated = env.GetPath(REXEnvironment.PathType.DEDICATED); //Modules installation path in the current dedicated version
-	        string s_luser = Path.Combine(new string[] { env.GetUserLocationModules(false) }); //Modules path in the user location
-	        string i_mbinary = env.GetModulePath(REXEnvironment.PathType.MODULE, ModuleName); //Get the extension installation path
+	        string dedicatedPath = env.GetPath(REXEnvironment.PathType.DEDICATED); //Modules installation path in the current dedicated version
+	        string userModulesPath = Path.Combine(new string[] { env.GetUserLocationModules(false) }); //Modules path in the user location
+	        string modulePath = env.GetModulePath(REXEnvironment.PathType.MODULE, ModuleName); //Get the extension installation path
 	        bool isExternal = true;
 
-	        if(!string.IsNullOrEmpty(s_ldedicated) && !string.IsNullOrEmpty(i_mbinary))
+	        if(!string.IsNullOrEmpty(dedicatedPath) && !string.IsNullOrEmpty(modulePath))
             {
 		        // This is a substring match, not a prefix test.
-		        isExternal = i_mbinary.ToLower().IndexOf(s_ldedicated.ToLower()) < 0;
+		        isExternal = modulePath.ToLower().IndexOf(dedicatedPath.ToLower()) < 0;
             }
 
-	        if(isExternal && !string.IsNullOrEmpty(s_luser) && !string.IsNullOrEmpty(i_mbinary))
+	        if(isExternal && !string.IsNullOrEmpty(userModulesPath) && !string.IsNullOrEmpty(modulePath))
             {
-		        isExternal = i_mbinary.ToLower().IndexOf(s_luser.ToLower()) < 0;
+		        isExternal = modulePath.ToLower().IndexOf(userModulesPath.ToLower()) < 0;
             }
 
 	        return isExternal;
@@ -154,28 +154,28 @@ namespace REX.Common
         /// </summary>
         public static Icon GetModuleIcon(string ModuleName, string ProductName, bool Small)
         {
-            string Image = GetModuleImagePath(ModuleName, ProductName, Small, true);
+            string ImagePath = GetModuleImagePath(ModuleName, ProductName, Small, true);
 
-			if(!string.IsNullOrEmpty(Image))
+			if(!string.IsNullOrEmpty(ImagePath))
 			{
-	            string Extension = Path.GetExtension(Image).ToLower();
+	            string Extension = Path.GetExtension(ImagePath).ToLower();
 	            if(Extension == ".ico")
 	            {
-	                return new Icon(Image);
+	                return new Icon(ImagePath);
 	            }
 	
-	            Bitmap Icon = new Bitmap(Image);
-				if(Icon != null)
+	            Bitmap IconBitmap = new Bitmap(ImagePath);
+				if(IconBitmap != null)
 				{
 					if(Extension != ".png")
 	                {
 						// Only non-PNG images lose this one background colour, because a PNG keeps
 						// its own alpha.
-						Icon.MakeTransparent(Color.FromArgb(212, 208, 200));
+						IconBitmap.MakeTransparent(Color.FromArgb(212, 208, 200));
 	                }
 					
-	                IntPtr hIcon = Icon.GetHicon();
-	                Icon.Dispose();
+	                IntPtr hIcon = IconBitmap.GetHicon();
+	                IconBitmap.Dispose();
 	                return System.Drawing.Icon.FromHandle(hIcon);
 				}
 			}
@@ -274,26 +274,26 @@ namespace REX.Common
 
             //Loop through all name combinations to find a valid file
 
-            foreach(string Suffixe in Suffixes)
+            foreach(string FileSuffix in Suffixes)
             {
                 //New style. Resource subdirectory
 
-                supported = Env.GetModulePath(REXEnvironment.PathType.RESOURCES, ModuleName) + "\\REX" + Suffixe;
+                supported = Env.GetModulePath(REXEnvironment.PathType.RESOURCES, ModuleName) + "\\REX" + FileSuffix;
 	            // For each name the order is REX prefix in resources, REX prefix in module root,
 	            // module name in resources, then module name in module root. The name order
 	            // outranks the location order.
 	            if (!File.Exists(supported))
 	            {
-	                supported = Env.GetModulePath(REXEnvironment.PathType.MODULE, ModuleName) + "REX" + Suffixe;
+	                supported = Env.GetModulePath(REXEnvironment.PathType.MODULE, ModuleName) + "REX" + FileSuffix;
 	            }
 
 	            if (!File.Exists(supported))
 	            {
-	                supported = Env.GetModulePath(REXEnvironment.PathType.RESOURCES, ModuleName) + "\\" + ModuleName + Suffixe;
+	                supported = Env.GetModulePath(REXEnvironment.PathType.RESOURCES, ModuleName) + "\\" + ModuleName + FileSuffix;
 	            }
 	            if (!File.Exists(supported))
 	            {
-	                supported = Env.GetModulePath(REXEnvironment.PathType.MODULE, ModuleName) + ModuleName + Suffixe;
+	                supported = Env.GetModulePath(REXEnvironment.PathType.MODULE, ModuleName) + ModuleName + FileSuffix;
 	            }
 
 	            if(File.Exists(supported))
