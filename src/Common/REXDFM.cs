@@ -456,8 +456,7 @@ namespace REX.Common
         /// <param name="power">power The unit object value of power who is added.</param>
         bool AddUnitObject(IUnitObject myUnitObject, string nameUnitObject, string UnitType, int power)
         {
-            DisplayDefinition displayUnitDef = null;
-            return AddUnitObject(myUnitObject, nameUnitObject, UnitType, power, displayUnitDef);
+            return AddUnitObject(myUnitObject, nameUnitObject, UnitType, power, null);
         }
 
         /// <summary>
@@ -666,13 +665,9 @@ namespace REX.Common
             if (fcd != null)
             {
                 List<double> v_Value = new List<double>();
-                double val;
-                double val2;
                 foreach (double d in Value)
                 {
-                    val = d;
-                    val2 = IsDisplayDef(fcd) ? this.ThisExtension.Units.CalculateToBase(val, fcd.power, fcd.displayUnitDef.UnitDefinition) : this.ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power);
-                    v_Value.Add(val2);
+                    v_Value.Add(IsDisplayDef(fcd) ? this.ThisExtension.Units.CalculateToBase(d, fcd.power, fcd.displayUnitDef.UnitDefinition) : this.ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power));
                 }
                 return fcd.InvokeUserValidationComplex(v_Value);
             }
@@ -767,20 +762,15 @@ namespace REX.Common
                         if (myUnitObject.DataType != EControlType.ECT_UserDefined)
                         {
                             List<double> val = GetComplexDataBase(fcd);
-                            double val1;
-                            double val2;
                             foreach (double d in val)
                             {
-                                val1 = d;
                                 if (m_interfaceType == REXInterfaceType.REX_InterfaceMixed)
                                 {
-                                    val2 = ThisExtension.Units.Interface(val1, fcd.nameUnit, fcd.power, m_interfaceName);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.Interface(d, fcd.nameUnit, fcd.power, m_interfaceName));
                                 }
                                 else
                                 {
-                                    val2 = ThisExtension.Units.Interface(val1, fcd.nameUnit, fcd.power, m_interfaceType);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.Interface(d, fcd.nameUnit, fcd.power, m_interfaceType));
                                 }
                             }
                         }
@@ -828,21 +818,16 @@ namespace REX.Common
                         if (myUnitObject.DataType != EControlType.ECT_UserDefined)
                         {
                             List<double> val = myUnitObject.GetComplexDoubleValue();
-                            double val1;
-                            double val2;
                             //Seek the value
                             foreach (double d in val)
                             {
-                                val1 = d;
                                 if (IsDisplayDef(fcd))
                                 {
-                                    val2 = ThisExtension.Units.CalculateToBase(val1, fcd.power, fcd.displayUnitDef.UnitDefinition);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.CalculateToBase(d, fcd.power, fcd.displayUnitDef.UnitDefinition));
                                 }
                                 else
                                 {
-                                    val2 = ThisExtension.Units.Base(val1, fcd.nameUnit, fcd.power);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power));
                                 }
                             }
                         }
@@ -1167,20 +1152,15 @@ namespace REX.Common
                 {
                     m_ObjectInit = true;
                     List<double> v_Value = new List<double>();
-                    double val;
-                    double val2;
                     foreach (double d in Value)
                     {
-                        val = d;
                         if (m_interfaceType == REXInterfaceType.REX_InterfaceMixed)
                         {
-                            val2 = ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power, m_interfaceName);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power, m_interfaceName));
                         }
                         else
                         {
-                            val2 = ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power, m_interfaceType);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power, m_interfaceType));
                         }
                     }
                     SetComplexDataBase(fcd, v_Value);
@@ -1225,20 +1205,15 @@ namespace REX.Common
                 {
                     m_ObjectInit = true;
                     List<double> v_Value = new List<double>();
-                    double val;
-                    double val2;
                     foreach (double d in Value)
                     {
-                        val = d;
                         if (IsDisplayDef(fcd))
                         {
-                            val2 = ThisExtension.Units.CalculateFromBase(val, fcd.power, fcd.displayUnitDef.UnitDefinition);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.CalculateFromBase(d, fcd.power, fcd.displayUnitDef.UnitDefinition));
                         }
                         else
                         {
-                            val2 = ThisExtension.Units.Display(val, fcd.nameUnit, fcd.power);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.Display(d, fcd.nameUnit, fcd.power));
                         }
                     }
                     myUnitObject.SetComplexValue(v_Value);
