@@ -16,8 +16,7 @@ namespace REX.Common
         {
             // The thread is started without an apartment state being set: it only posts the
             // navigation to the thread that created the browser, which WebBrowser requires.
-            System.Threading.ThreadStart ThreadInstance = new System.Threading.ThreadStart(StartThread);
-            ThreadRef = new System.Threading.Thread(ThreadInstance);
+            ThreadRef = new System.Threading.Thread(new System.Threading.ThreadStart(StartThread));
             ThreadRef.Start();
         }
         /// <summary>
