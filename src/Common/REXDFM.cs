@@ -1914,7 +1914,7 @@ namespace REX.Common
                 string s1 = str.ToString();
                 unit = s1;
                 //Use for loop in detecting the Tag
-                for (i = 0; i < s1.ToString().Length; i++)
+                for (i = 0; i < s1.Length; i++)
                 {
                     string s2 = s1.Substring(i, 1);
                     if (s2 == " " || s2 == "," || s2 == ".")
