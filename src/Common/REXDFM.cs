@@ -376,7 +376,7 @@ namespace REX.Common
 
             // The unit name and power are parsed from the control's Tag; a null Tag gives unit ""
             // and power 1.
-            GetUnitandPowerformString(myUnitObject.Tag, out unitTypeStr, out power);
+            GetUnitAndPowerFromString(myUnitObject.Tag, out unitTypeStr, out power);
             return AddUnitObject(myUnitObject, nameUnitObject, unitTypeStr, power);
         }
 
@@ -391,7 +391,7 @@ namespace REX.Common
             int power;
             string unitTypeStr;
 
-            GetUnitandPowerformString(myUnitObject.Tag, out unitTypeStr, out power);
+            GetUnitAndPowerFromString(myUnitObject.Tag, out unitTypeStr, out power);
             return AddUnitObject(myUnitObject, nameUnitObject, unitTypeStr, power, displayUnitDef);
         }
 
@@ -456,8 +456,7 @@ namespace REX.Common
         /// <param name="power">power The unit object value of power who is added.</param>
         bool AddUnitObject(IUnitObject myUnitObject, string nameUnitObject, string UnitType, int power)
         {
-            DisplayDefinition displayUnitDef = null;
-            return AddUnitObject(myUnitObject, nameUnitObject, UnitType, power, displayUnitDef);
+            return AddUnitObject(myUnitObject, nameUnitObject, UnitType, power, null);
         }
 
         /// <summary>
@@ -666,13 +665,9 @@ namespace REX.Common
             if (fcd != null)
             {
                 List<double> v_Value = new List<double>();
-                double val;
-                double val2;
                 foreach (double d in Value)
                 {
-                    val = d;
-                    val2 = IsDisplayDef(fcd) ? this.ThisExtension.Units.CalculateToBase(val, fcd.power, fcd.displayUnitDef.UnitDefinition) : this.ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power);
-                    v_Value.Add(val2);
+                    v_Value.Add(IsDisplayDef(fcd) ? this.ThisExtension.Units.CalculateToBase(d, fcd.power, fcd.displayUnitDef.UnitDefinition) : this.ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power));
                 }
                 return fcd.InvokeUserValidationComplex(v_Value);
             }
@@ -767,20 +762,15 @@ namespace REX.Common
                         if (myUnitObject.DataType != EControlType.ECT_UserDefined)
                         {
                             List<double> val = GetComplexDataBase(fcd);
-                            double val1;
-                            double val2;
                             foreach (double d in val)
                             {
-                                val1 = d;
                                 if (m_interfaceType == REXInterfaceType.REX_InterfaceMixed)
                                 {
-                                    val2 = ThisExtension.Units.Interface(val1, fcd.nameUnit, fcd.power, m_interfaceName);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.Interface(d, fcd.nameUnit, fcd.power, m_interfaceName));
                                 }
                                 else
                                 {
-                                    val2 = ThisExtension.Units.Interface(val1, fcd.nameUnit, fcd.power, m_interfaceType);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.Interface(d, fcd.nameUnit, fcd.power, m_interfaceType));
                                 }
                             }
                         }
@@ -828,21 +818,16 @@ namespace REX.Common
                         if (myUnitObject.DataType != EControlType.ECT_UserDefined)
                         {
                             List<double> val = myUnitObject.GetComplexDoubleValue();
-                            double val1;
-                            double val2;
                             //Seek the value
                             foreach (double d in val)
                             {
-                                val1 = d;
                                 if (IsDisplayDef(fcd))
                                 {
-                                    val2 = ThisExtension.Units.CalculateToBase(val1, fcd.power, fcd.displayUnitDef.UnitDefinition);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.CalculateToBase(d, fcd.power, fcd.displayUnitDef.UnitDefinition));
                                 }
                                 else
                                 {
-                                    val2 = ThisExtension.Units.Base(val1, fcd.nameUnit, fcd.power);
-                                    result.Add(val2);
+                                    result.Add(ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power));
                                 }
                             }
                         }
@@ -1167,20 +1152,15 @@ namespace REX.Common
                 {
                     m_ObjectInit = true;
                     List<double> v_Value = new List<double>();
-                    double val;
-                    double val2;
                     foreach (double d in Value)
                     {
-                        val = d;
                         if (m_interfaceType == REXInterfaceType.REX_InterfaceMixed)
                         {
-                            val2 = ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power, m_interfaceName);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power, m_interfaceName));
                         }
                         else
                         {
-                            val2 = ThisExtension.Units.Base(val, fcd.nameUnit, fcd.power, m_interfaceType);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.Base(d, fcd.nameUnit, fcd.power, m_interfaceType));
                         }
                     }
                     SetComplexDataBase(fcd, v_Value);
@@ -1225,20 +1205,15 @@ namespace REX.Common
                 {
                     m_ObjectInit = true;
                     List<double> v_Value = new List<double>();
-                    double val;
-                    double val2;
                     foreach (double d in Value)
                     {
-                        val = d;
                         if (IsDisplayDef(fcd))
                         {
-                            val2 = ThisExtension.Units.CalculateFromBase(val, fcd.power, fcd.displayUnitDef.UnitDefinition);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.CalculateFromBase(d, fcd.power, fcd.displayUnitDef.UnitDefinition));
                         }
                         else
                         {
-                            val2 = ThisExtension.Units.Display(val, fcd.nameUnit, fcd.power);
-                            v_Value.Add(val2);
+                            v_Value.Add(ThisExtension.Units.Display(d, fcd.nameUnit, fcd.power));
                         }
                     }
                     myUnitObject.SetComplexValue(v_Value);
@@ -1929,7 +1904,7 @@ namespace REX.Common
         /// <param name="str">Attached control subgroup contents of object.</param>
         /// <param name="unit">Return to the actual attached control subgroup of object unit type.</param>
         /// <param name="power">Return to the actual attached control subgroup the object's power.</param>
-        private void GetUnitandPowerformString(object str, out string unit, out int power)
+        private void GetUnitAndPowerFromString(object str, out string unit, out int power)
         {
             int i = 0;
             unit = "";
@@ -1939,7 +1914,7 @@ namespace REX.Common
                 string s1 = str.ToString();
                 unit = s1;
                 //Use for loop in detecting the Tag
-                for (i = 0; i < s1.ToString().Length; i++)
+                for (i = 0; i < s1.Length; i++)
                 {
                     string s2 = s1.Substring(i, 1);
                     if (s2 == " " || s2 == "," || s2 == ".")

@@ -140,7 +140,7 @@ namespace REX.Common
 		private bool SetupControlFirst = true;
 		private int SetupControlLastTabCounter = -1;
 		private long SetupControlLastTabOptions = 0;
-		private string LastLeyoutItemName = "";
+		private string LastLayoutItemName = "";
 
 		public PictureBox GetLogo()
 		{
@@ -362,7 +362,7 @@ namespace REX.Common
 		{
 			if ( this.HideCommands.Count > 0 )
 			{
-				MenuStrip ms = (MenuStrip)this.GetMenu();
+				MenuStrip ms = this.GetMenu();
 				if ( ms == null )
 				{
 					return;
@@ -434,7 +434,7 @@ namespace REX.Common
 			}
 			// A repeated call for the same layout item is skipped. An empty name never counts as a
 			// match.
-			if ( (LayoutItem != null) && (LastLeyoutItemName == LayoutItem.Name) && (LastLeyoutItemName != "") )
+			if ( (LayoutItem != null) && (LastLayoutItemName == LayoutItem.Name) && (LastLayoutItemName != "") )
 			{
 				return;
 			}
@@ -723,8 +723,8 @@ namespace REX.Common
 			// dialog is hidden.
 			if ((Options & (int)SetupOptions.TabDialog) != 0)
 			{
-				TabPage WTab = (TabPage)GetControl((Control)WTabControl,NameTabDialog);
-				Control WTabContainer = (WTab != null) ? (Control)WTab : WMainPanel;
+				TabPage WTab = (TabPage)GetControl(WTabControl,NameTabDialog);
+				Control WTabContainer = (WTab != null) ? WTab : WMainPanel;
 				SetControl(WTabContainer,WDialogContainer);
 			}
 			else if ( (Options & (int)SetupOptions.DialogBottom) != 0)
@@ -737,7 +737,7 @@ namespace REX.Common
 			}
 			if ((Options & (int)SetupOptions.TabView) != 0)
 			{
-				TabPage WTab = (TabPage)GetControl((Control)WTabControl,NameTabView);
+				TabPage WTab = (TabPage)GetControl(WTabControl,NameTabView);
 				if (WTab != null)
 				{
 					SetControl(WTab,WViewContainer);
@@ -753,7 +753,7 @@ namespace REX.Common
 			}
 			if ((Options & (int)SetupOptions.TabNote) != 0)
 			{
-				TabPage WTab = (TabPage)GetControl((Control)WTabControl,NameTabNote);
+				TabPage WTab = (TabPage)GetControl(WTabControl,NameTabNote);
 				if (WTab != null)
 				{
 					SetControl(WTab,WNoteContainer);
@@ -845,7 +845,7 @@ namespace REX.Common
 			// made visible again unless hidden, and drop-down children are enabled unless listed.
 			if ((LayoutItem != null) && (LayoutItem.DisableCommands != null))
 			{
-				MenuStrip ms2 = (MenuStrip)this.GetMenu();
+				MenuStrip ms2 = this.GetMenu();
 				foreach( ToolStripItem itm in ms2.Items )
 				{
 					bool enabled = true;
@@ -926,7 +926,7 @@ namespace REX.Common
 			SetupControlLastTabCounter = TabCounter;
 			if (LayoutItem != null)
             {
-                LastLeyoutItemName = LayoutItem.Name;
+                LastLayoutItemName = LayoutItem.Name;
             }
 			SetupControlLastTabOptions = TabOptions;
 		}
@@ -1008,8 +1008,7 @@ namespace REX.Common
 
 		public REX.Controls.Forms.CREXToolbox.HostToolbox GetToolbox()
         {
-            Control ctrl = this.GetControl( NameToolbox );
-			return (REX.Controls.Forms.CREXToolbox.HostToolbox)ctrl;
+			return (REX.Controls.Forms.CREXToolbox.HostToolbox)this.GetControl( NameToolbox );
         }
 
 		private REXExtensionControl ControlRef;
@@ -1062,15 +1061,13 @@ namespace REX.Common
 		public Control GetDialog()
 		{
 			Control WDialogContainer = GetControl(NameDialog);
-			Control WDialog = GetControl(WDialogContainer,"");
-			return WDialog;
+			return GetControl(WDialogContainer,"");
 		}
 
 		public Control GetNote()
 		{
 			Control WNoteContainer = GetControl(NameNote);
-			Control WNote = GetControl(WNoteContainer,"");
-			return WNote;
+			return GetControl(WNoteContainer,"");
 		}
 
         public WebBrowser GetNoteWebBrowser()
@@ -1118,8 +1115,7 @@ namespace REX.Common
 		public Control GetViewer()
 		{
 			Panel WViewContainer = (Panel)GetControl(NameView);
-			Control WViewer = GetControl(WViewContainer,"");
-			return WViewer;
+			return GetControl(WViewContainer,"");
 		}
 
         public MenuStrip GetMenu()
@@ -1185,7 +1181,7 @@ namespace REX.Common
 			Control[] Controls = FormRef.Controls.Find(NameMainPanel,true);
 			if (Controls != null && Controls.GetLength(0) > 0)
 			{
-				return (Control)Controls[0];
+				return Controls[0];
 			}
 			return null;
 		}
@@ -1204,14 +1200,14 @@ namespace REX.Common
 				Control[] Controls= Ctrl.Controls.Find(Name,true);
 				if (Controls.GetLength(0) > 0)
 				{
-					return (Control)Controls[0];
+					return Controls[0];
 				}			
 			}
 			else
 			{
 				if (Ctrl.Controls.Count > 0)
 				{
-					return (Control)Ctrl.Controls[0];
+					return Ctrl.Controls[0];
 				}
 			}
 			return null;
@@ -1224,14 +1220,14 @@ namespace REX.Common
 				Control[] Controls= Frm.Controls.Find(Name,true);
 				if (Controls.GetLength(0) > 0)
 				{
-					return (Control)Controls[0];
+					return Controls[0];
 				}			
 			}
 			else
 			{
 				if (Frm.Controls.Count > 0)
 				{
-					return (Control)Frm.Controls[0];
+					return Frm.Controls[0];
 				}
 			}
 			return null;
