@@ -88,9 +88,10 @@ namespace REX.BelveTro
             System.SetCaption();
             UI.SetLogo(REX.BelveTro.Properties.Resources.REX_logo);
 
-            // Layout option bits are combined with OR, so both masks stay set.
-            Layout.ConstOptionsByEnum = REXUI.SetupOptions.FormFixed | REXUI.SetupOptions.VSplitFixed | REXUI.SetupOptions.HSplitFixed;
-            Layout.ConstOptionsByEnum |= REXUI.SetupOptions.TabDialog | REXUI.SetupOptions.ToolBar | REXUI.SetupOptions.ToolMenu;
+            // Layout option bits are combined with OR, so both masks stay set: 14336 | 642 =
+            // 14978.
+            Layout.ConstOptions = 14336L;
+            Layout.ConstOptions |= 642L;
             Layout.AddLayout(new REXLayoutItem(REXLayoutItem.LayoutType.Layout, "Layout", "", "Layout",
                                                0L, null, null, REX.BelveTro.Properties.Resources.REX_logo));
 
