@@ -58,8 +58,9 @@ namespace REX.Common
 				Paths.Add(Path.GetDirectoryName(ExecutingAssembly.Location));
 				Paths.AddRange(AdditionalDllPaths);
 				// Shared paths.
-				if (Directory.Exists(Environment.GetModulePath(REXEnvironment.PathType.REXHTML, "Shared")))
-					Paths.AddRange(Directory.GetDirectories(Environment.GetModulePath(REXEnvironment.PathType.REXHTML, "Shared")));
+				string SharedPath = Environment.GetModulePath(REXEnvironment.PathType.REXHTML, "Shared");
+				if (Directory.Exists(SharedPath))
+					Paths.AddRange(Directory.GetDirectories(SharedPath));
 				Paths.Add(Environment.GetPath(REXEnvironment.PathType.REXHTML));
 
 				foreach (string StrSearchPath in Paths)

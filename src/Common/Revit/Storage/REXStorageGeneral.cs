@@ -208,11 +208,10 @@ namespace REX.Common.Revit.Storage
         {
             string extString = "";
 
-            Element Element = element;
-            if (Element == null)
+            if (element == null)
                 return extString; ;
 
-            REXParameter.ParameterState st = State((recognizeHost ? GetHostElement(Element) : null) ?? Element);
+            REXParameter.ParameterState st = State((recognizeHost ? GetHostElement(element) : null) ?? element);
             if (st == REXParameter.ParameterState.Ok ||
                 st == REXParameter.ParameterState.Copied ||
                 st == REXParameter.ParameterState.Other)
